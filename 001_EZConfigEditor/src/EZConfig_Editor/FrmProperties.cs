@@ -3,7 +3,7 @@ using System.Drawing;
 using System.ComponentModel;
 using System.Windows.Forms;
 
-using XMLConfigControls;
+using XmlConfigControls;
 using XmlConfigurationDocument;
 
 namespace EZConfig_Editor

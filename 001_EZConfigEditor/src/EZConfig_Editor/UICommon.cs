@@ -1322,17 +1322,17 @@ namespace EZConfig_Editor
 		
 		internal void lockNameMenuItem_Click(object sender, System.EventArgs e)
 		{
-			_lockMenuItem(sender, e, XmlConfigNodeLockFlags.LOCK_NAME);
+			_lockMenuItem(sender, e, XmlConfigNodeLockFlags.LOCKED_NAME);
 		}
 
 		internal void lockKeysMenuItem_Click(object sender, System.EventArgs e)
 		{
-			_lockMenuItem(sender, e, XmlConfigNodeLockFlags.LOCK_KEYS);
+			_lockMenuItem(sender, e, XmlConfigNodeLockFlags.LOCKED_KEYS);
 		}
 
 		internal void lockSubSectionsMenuItem_Click(object sender, System.EventArgs e)
 		{
-			_lockMenuItem(sender, e, XmlConfigNodeLockFlags.LOCK_SUBSECTIONS);
+			_lockMenuItem(sender, e, XmlConfigNodeLockFlags.LOCKED_SUBSECTIONS);
 		}
 
 		internal void _lockMenuItem(object sender, System.EventArgs e, XmlConfigNodeLockFlags lockType)

@@ -771,7 +771,7 @@ namespace XmlConfigControls
         public bool SetItemRegEntryState(int index, bool fValue)
         {
             ListViewItemEx lvi = (ListViewItemEx)Items[index];
-            bool fRes = SetNodeRegEntry((XmlElement)lvi.Tag, (fValue ? XmlConfigurationDocument.XmlConfigNodeRegFlags.NODE_REGENTRY : 0));
+            bool fRes = SetNodeRegEntry((XmlElement)lvi.Tag, (fValue ? XmlConfigurationDocument.XmlConfigNodeRegFlags.REGENTRYUSER : 0));
 
             UpdateColorAndFont(lvi);
             return fRes;
