@@ -38,7 +38,9 @@ namespace Microsoft.WindowsCE.Forms
             public Listener(MessageWindow owner)
             {
                 this.owner = owner;
-                CreateHandle(new System.Windows.Forms.CreateParams());
+                System.Windows.Forms.CreateParams cp = new System.Windows.Forms.CreateParams();
+                cp.Caption = "";
+                CreateHandle(cp);
             }
 
             protected override void WndProc(ref System.Windows.Forms.Message m)

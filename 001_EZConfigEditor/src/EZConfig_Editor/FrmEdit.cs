@@ -287,6 +287,7 @@ namespace EZConfig_Editor
             this.Name = "FrmEdit";
             this.Text = "Title - See code";
             this.GotFocus += new System.EventHandler(this.FrmEdit_GotFocus);
+            this.Shown += new System.EventHandler(this.FrmEdit_GotFocus);
             this.Closing += new System.ComponentModel.CancelEventHandler(this.FrmEdit_Closing);
             this.ResumeLayout(false);
 
@@ -442,8 +443,9 @@ namespace EZConfig_Editor
 
         private void FrmEdit_GotFocus(object sender, EventArgs e)
         {
-            // GotFocus fires again whenever the dialog is reactivated; the flag keeps the one-time
-            // setup from clearing values or shifting controls twice.
+            // Runs when the dialog is first shown, and again on GotFocus whenever it is
+            // reactivated; the flag keeps the one-time setup from clearing values or shifting
+            // controls twice.
             if (!fOnce)
             {
                 fOnce = true;

@@ -399,7 +399,8 @@ namespace EZConfig_Editor
 
 		internal void UpgradeXmlVersion(XmlConfigDoc xcd)
 		{
-			System.Diagnostics.Trace.Assert(xcd.Version == "1.0.1");
+			if (xcd.Version != XmlConfigDoc.EXMVERSION)
+				xcd.Version = XmlConfigDoc.EXMVERSION;
 		}
 		internal bool DowngradeXmlVersionV100(XmlConfigDoc xcd)
 		{

@@ -383,8 +383,8 @@ namespace XmlConfigControls
                         AddItem(-1, (XmlElement)child);
                 }
             }
-            AdjustHeaders();
 			EndUpdate();
+            AdjustHeaders();
 
             // No key selected - may be empty section
             if (Items.Count == 0)
@@ -644,7 +644,6 @@ namespace XmlConfigControls
         /// </summary>
         public void AdjustHeaders()
         {
-            this.BeginUpdate();
             if (Items.Count == 0)
             {
                 int footer = 0;
@@ -681,7 +680,6 @@ namespace XmlConfigControls
                     }
                 }
             }
-            this.EndUpdate();	
 
         }
 
@@ -835,6 +833,7 @@ namespace XmlConfigControls
 		{
 			ListViewItemEx lvi = (ListViewItemEx) Items[index];
 			if (!EnableNode((XmlElement)lvi.Tag)) return false;
+			RaiseItemsChanged();
 			SetChecked(lvi, true);
 
             if (COL_DISABLED >= 0)
@@ -850,6 +849,7 @@ namespace XmlConfigControls
 		{
 			ListViewItemEx lvi = (ListViewItemEx) Items[index];
 			if (!DisableNode((XmlElement)lvi.Tag)) return false;
+			RaiseItemsChanged();
             SetChecked(lvi, false);
             
             if (COL_DISABLED >= 0)

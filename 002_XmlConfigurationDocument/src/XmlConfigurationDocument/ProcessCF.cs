@@ -35,6 +35,7 @@ namespace XmlConfigurationDocument
         [DllImport("coredll.Dll", SetLastError = true)]
         private static extern Int32 GetExitCodeProcess(Int32 hObject, ref UInt32 code);
 
+        [StructLayout(LayoutKind.Sequential)]
         public class ProcessInfo
         {
             public Int32 hProcess;

@@ -132,10 +132,12 @@ namespace XmlConfigurationDocument
 		{
 			string name = filename;
 
-			// Strips the directory and then everything from the first dot: "\Windows\scan.cfg.xml"
-			// gives "scan". A name with no dot or backslash is returned unchanged.
-			if (name.LastIndexOf('\\') >= 0)
-				name = name.Remove(0, name.LastIndexOf('\\')+1);
+			// Strips the directory, up to the last '\' or '/', and then everything from the first
+			// dot: "\Windows\scan.cfg.xml" gives "scan". A name with no dot or separator is
+			// returned unchanged.
+			int folderEnd = Math.Max(name.LastIndexOf('\\'), name.LastIndexOf('/'));
+			if (folderEnd >= 0)
+				name = name.Remove(0, folderEnd + 1);
 			if (name.IndexOf('.') >= 0)
 				name = name.Substring(0, name.IndexOf('.'));
 

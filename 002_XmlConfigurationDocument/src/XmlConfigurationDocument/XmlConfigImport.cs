@@ -909,6 +909,7 @@ namespace XmlConfigurationDocument
 					string txtLine;
 					string txtLineOrig;
 					string txtKeyName = "";
+					string txtContinued = "";
 					string desc = "";
 					XmlElement xSection = null;
 					XmlElement xChildSection;
@@ -1050,19 +1051,19 @@ namespace XmlConfigurationDocument
 						else if (xSection != null)
 						{
 							// A trailing backslash continues the line. The pieces build up in
-							// txtKeyName until a line without one arrives, then they are joined in
+							// txtContinued until a line without one arrives, then they are joined in
 							// front of that line.
 							if (txtLine.EndsWith("\\"))
 							{
-								txtKeyName += txtLine.Remove(txtLine.Length - 1, 1);
+								txtContinued += txtLine.Remove(txtLine.Length - 1, 1);
 								continue;
 							}
 							else
 							{
-								if (txtKeyName != "")
+								if (txtContinued != "")
 								{
-									txtLine = txtKeyName + txtLine;
-									txtKeyName = "";
+									txtLine = txtContinued + txtLine;
+									txtContinued = "";
 								}
 							}
 
@@ -1070,7 +1071,6 @@ namespace XmlConfigurationDocument
 							// we use a step by step parser to get key names and values
 							string txtKeyValue;
 
-							// txtKeyName now holds the key name and no longer the continued text.
 							// GetNextString leaves txtLine as the part after '='.
 							txtKeyName = GetNextString(ref txtLine, "=");
 
