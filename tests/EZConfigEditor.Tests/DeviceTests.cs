@@ -1,3 +1,10 @@
+using System;
+using System.Reflection;
+using System.Windows.Forms;
+using System.Xml;
+using Message = Microsoft.WindowsCE.Forms.Message;
+using EZConfig_Editor;
+using XmlConfigControls;
 using XmlConfigurationDocument;
 using Xunit;
 
@@ -14,6 +21,65 @@ namespace EZConfigEditor.Tests
             Assert.Equal(0, process.Wait(ProcessCF.INFINITE));
             Assert.Equal(3u, process.ExitCode());
             process.ReleaseHandles();
+        }
+
+        [Fact]
+        public void HotKeysRegisterEnterAndEscapeAndUnregisterThemAgain()
+        {
+            HotKeys hotKeys = new HotKeys();
+            Assert.True(hotKeys.Register(Keys.Return));
+            Assert.True(hotKeys.Register(Keys.Escape));
+            hotKeys.UnRegisterAll();
+        }
+
+        [Fact]
+        public void EscapeHotKeyMessageCancelsTheEditDialog()
+        {
+            XmlDocument xml = new XmlDocument();
+            xml.LoadXml("<ConfigDoc name=\"d\"><Key name=\"K\">v</Key></ConfigDoc>");
+            using (FrmEdit edit = new FrmEdit((XmlElement)xml.DocumentElement.FirstChild, false))
+            {
+                edit.Show();
+                Application.DoEvents();
+                edit.txtValue.Text = "changed";
+                object trap = Field(Field(edit, "hotKeys"), "wndListener");
+                Message hotKey = new Message();
+                hotKey.Msg = 786;
+                hotKey.WParam = (IntPtr)(int)Keys.Escape;
+                trap.GetType().GetMethod("WndProc", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(trap, new object[] { hotKey });
+                Assert.True(edit.fCanceled);
+                Assert.True(edit.IsDisposed);
+            }
+            Assert.Equal("v", XmlConfigNode.GetKeyValue((XmlElement)xml.DocumentElement.FirstChild));
+        }
+
+        static object Field(object target, string name)
+        {
+            return target.GetType().GetField(name, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(target);
+        }
+
+        [Fact]
+        public void CtrlCVXKeysCopyPasteAndCut()
+        {
+            using (FrmMain form = TestFiles.OpenSample())
+            {
+                TestFiles.Select(form, "Network");
+                TestFiles.SelectKeys(form, 0);
+                TestFiles.Press(form.xList, (char)3);
+                TestFiles.Press(form.xList, (char)22);
+                Assert.Equal(new[] { "Host", "Host", "Port" }, TestFiles.KeyNames(form));
+                TestFiles.SelectKeys(form, 2);
+                TestFiles.Press(form.xList, (char)24);
+                Assert.Equal(new[] { "Host", "Host" }, TestFiles.KeyNames(form));
+
+                XmlSectionTreeNode network = TestFiles.Select(form, "Network");
+                TestFiles.Focus(form.xTree);
+                TestFiles.Press(form.xTree, (char)24);
+                Assert.Equal(new[] { "Other" }, TestFiles.ChildNames(form.xTree.Nodes[0]));
+                TestFiles.Select(form, "Other");
+                TestFiles.Press(form.xTree, (char)22);
+                Assert.Equal(new[] { "Network", "Other" }, TestFiles.ChildNames(form.xTree.Nodes[0]));
+            }
         }
     }
 }

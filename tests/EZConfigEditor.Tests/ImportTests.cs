@@ -1,3 +1,4 @@
+using System;
 using System.Xml;
 using EZConfig_Editor;
 using XmlConfigurationDocument;
@@ -51,6 +52,89 @@ namespace EZConfigEditor.Tests
             }
             Assert.Equal(XmlConfigDoc.EXMVERSION, doc.Version);
             Assert.Null(doc.Root.SelectSingleNode("LANLETIXReserved/Key[@name='EditorVersion']"));
+        }
+
+        [Fact]
+        public void FileTypeIsFoundByContent()
+        {
+            using (FrmMain form = TestFiles.Open())
+            {
+                Assert.True(form.uiCommon.LoadFile(TestFiles.Write("regdata.txt", "REGEDIT4\n\n[HKEY_CURRENT_USER\\A]\n\"k\"=\"v\"\n"), UICommon.FileTypes.Auto, true));
+                Assert.True(form.xTree.XCD.IsRegistryDoc);
+                Assert.True(form.uiCommon.fINI);
+                Assert.True(form.uiCommon.LoadFile(TestFiles.Write("exmdata.txt", TestFiles.Exm), UICommon.FileTypes.Auto, true));
+                Assert.Equal("sample", form.xTree.Nodes[0].Text);
+                Assert.False(form.uiCommon.fINI);
+                Assert.True(form.uiCommon.LoadFile(TestFiles.Write("inidata.txt", "[Main]\nA=1\n"), UICommon.FileTypes.Auto, true));
+                Assert.False(form.xTree.XCD.IsRegistryDoc);
+                Assert.Equal(new[] { "Main" }, TestFiles.ChildNames(form.xTree.Nodes[0]));
+            }
+        }
+
+        [Fact]
+        public void NewerAndNonXmlDocumentsAreRefused()
+        {
+            string newer = TestFiles.Write("newer.exm", TestFiles.Exm.Replace(">1.0.1<", ">1.0.2<"));
+            using (FrmMain form = TestFiles.OpenSample())
+            {
+                Assert.False(form.uiCommon.IsXMLFile(TestFiles.Write("text.exm", "just text\n")));
+                Exception e = Assert.Throws<Exception>(() => form.xTree.LoadXml(newer));
+                Assert.Contains("more recent version", e.Message);
+                Assert.Equal("sample", form.xTree.Nodes[0].Text);
+            }
+        }
+
+        [Fact]
+        public void IniConvertersAreRecognisedBySignatureInTheCodesOrder()
+        {
+            string[,] cases =
+            {
+                { "[Program0]\nProgram=\\Program Files\\Hhpstart.exe\n", "AutoRun INI", "" },
+                { "[MenuEntries]\n0=Item\n[Item]\nName=x\n", "Menu", @"\Program Files\Power Tools\EZMenu.exe" },
+                { "[VKMapping]\nA=1\n", "Scanwedge INI", @"\program files\power tools\scanwedge.exe" },
+                { "[Settings]\nConnectoid=Work\nPortDecode=1\n", "RasMan INI", @"\program files\power tools\rasman.exe" },
+                { "[Settings]\nPortDecode=1\n", "RFSettings INI", @"\program files\power tools\rasman.exe" },
+                { "[Settings]\nCurrentProfile=1\n", "ImageDemo INI", @"\Program Files\Demos\ImageDemo.exe" },
+                { "[Decode]\n[Symbologies]\n[Centering]\n", "ScanDemo INI", @"\Program Files\Demos\ScanDemo.exe" },
+            };
+            using (FrmMain form = TestFiles.Open())
+            {
+                for (int i = 0; i < cases.GetLength(0); i++)
+                {
+                    Assert.True(form.uiCommon.LoadFile(TestFiles.Write("conv" + i + ".ini", cases[i, 0]), UICommon.FileTypes.INI, true));
+                    XmlConfigDoc xcd = form.xTree.XCD;
+                    Assert.EndsWith("[Automatically converted from " + cases[i, 1] + " file]", XmlConfigNode.GetNodeDescription(xcd.Root));
+                    Assert.Equal(cases[i, 2], xcd.GetReservedAppRun());
+                }
+            }
+            using (FrmMain form = TestFiles.Open())
+            {
+                form.uiCommon.LoadFile(TestFiles.Write("autorun.ini", "[Program0]\nProgram=\\Program Files\\Hhpstart.exe\n"), UICommon.FileTypes.INI, true);
+                Assert.Equal(new[] { "Programs" }, TestFiles.ChildNames(form.xTree.Nodes[0]));
+                Assert.Equal(new[] { "Hhpstart" }, TestFiles.ChildNames(form.xTree.Nodes[0].Nodes[0]));
+                form.uiCommon.LoadFile(TestFiles.Write("rasman.ini", "[Settings]\nConnectoid=Work\n"), UICommon.FileTypes.INI, true);
+                TestFiles.Select(form, "Settings");
+                Assert.Contains("AutoConnectOnDock", TestFiles.KeyNames(form));
+                Assert.Equal("/restart /exm %filename", form.xTree.XCD.GetReservedAppRunArgs());
+            }
+        }
+
+        [Fact]
+        public void UnknownIniImportsSectionsAndKeysWithCommentedLinesDisabled()
+        {
+            string file = TestFiles.Write("plain.ini", "; about main\n[Main]\nA=1\n;B=2\n;[Gone]\nC=3\n");
+            using (FrmMain form = TestFiles.Open())
+            {
+                form.uiCommon.LoadFile(file, UICommon.FileTypes.INI, false);
+                Assert.Equal(new[] { "Main", "Gone" }, TestFiles.ChildNames(form.xTree.Nodes[0]));
+                XmlElement main = TestFiles.Select(form, "Main").XSectionNode;
+                Assert.Equal(" about main\n", XmlConfigNode.GetNodeDescription(main));
+                Assert.Equal(new[] { "A", "B" }, TestFiles.KeyNames(form));
+                Assert.Equal(new[] { true, false }, new[] { form.xList.Items[0].Checked, form.xList.Items[1].Checked });
+                XmlElement gone = TestFiles.Select(form, "Gone").XSectionNode;
+                Assert.False(XmlConfigNode.IsNodeEnabled(gone));
+                Assert.False(XmlConfigNode.IsNodeEnabled(XmlConfigNode.FindKeyByName(gone, "C")));
+            }
         }
 
         static string Name(XmlNode key)

@@ -1,7 +1,6 @@
-using System.Xml;
+using System.Linq;
+using System.Windows.Forms;
 using EZConfig_Editor;
-using XmlConfigControls;
-using XmlConfigurationDocument;
 using Xunit;
 
 namespace EZConfigEditor.Tests
@@ -11,14 +10,33 @@ namespace EZConfigEditor.Tests
         [Fact]
         public void StartWithFileShowsItsSectionsAndRootKeys()
         {
-            string file = TestFiles.Write("started.exm", TestFiles.Exm);
-            using (FrmMain form = TestFiles.Open("/f", file))
+            using (FrmMain form = TestFiles.OpenSample())
             {
                 Assert.Equal("sample", form.xTree.Nodes[0].Text);
-                Assert.Equal(new[] { "Network", "Other" }, new[] { form.xTree.Nodes[0].Nodes[0].Text, form.xTree.Nodes[0].Nodes[1].Text });
-                Assert.Single(form.xList.Items);
-                Assert.Equal("RootKey", form.xList.Items[0].Text);
+                Assert.Equal(new[] { "Network", "Other" }, TestFiles.ChildNames(form.xTree.Nodes[0]));
+                Assert.Equal(new[] { "RootKey" }, TestFiles.KeyNames(form));
                 Assert.False(form.uiCommon.fINI);
+            }
+        }
+
+        [Fact]
+        public void AdminModeShowsTheAdminColumnsAndFlagActions()
+        {
+            string[] adminItems = { "Encrypt", "Set Read Only", "Lock Name" };
+            using (FrmMain form = TestFiles.OpenSample("/admin"))
+            {
+                TestFiles.Select(form, "Network");
+                string[] headers = form.xList.Columns.Cast<ColumnHeader>().Select(c => c.Text.Trim()).ToArray();
+                Assert.Equal(new[] { "Key", "Value", "Description", "Min", "Max", "ID", "Group" }, headers);
+                TestFiles.SelectKeys(form, 0);
+                Assert.Subset(TestFiles.ContextItems(form, form.xList).ToHashSet(), adminItems.ToHashSet());
+            }
+            using (FrmMain form = TestFiles.OpenSample())
+            {
+                TestFiles.Select(form, "Network");
+                Assert.Equal(3, form.xList.Columns.Count);
+                TestFiles.SelectKeys(form, 0);
+                Assert.Empty(TestFiles.ContextItems(form, form.xList).Intersect(adminItems));
             }
         }
 
@@ -33,17 +51,10 @@ namespace EZConfigEditor.Tests
                 Assert.False(form.xTree.XCD.IsRegistryDoc);
 
                 form.uiCommon.newRegDocMenuItem_Click(null, null);
-                TreeNodeTexts(form, "HKEY_CLASSES_ROOT", "HKEY_CURRENT_USER", "HKEY_LOCAL_MACHINE");
+                Assert.Equal(new[] { "HKEY_CLASSES_ROOT", "HKEY_CURRENT_USER", "HKEY_LOCAL_MACHINE" }, TestFiles.ChildNames(form.xTree.Nodes[0]));
                 Assert.True(form.xTree.XCD.IsRegistryDoc);
                 Assert.Equal(UICommon.NEWDOC_NAME, form.uiCommon.ConfigFileName);
             }
-        }
-
-        static void TreeNodeTexts(FrmMain form, params string[] names)
-        {
-            Assert.Equal(names.Length, form.xTree.Nodes[0].Nodes.Count);
-            for (int i = 0; i < names.Length; i++)
-                Assert.Equal(names[i], form.xTree.Nodes[0].Nodes[i].Text);
         }
     }
 }

@@ -1,13 +1,16 @@
+using System;
 using System.IO;
+using System.Reflection;
 using System.Windows.Forms;
 using EZConfig_Editor;
+using XmlConfigControls;
 using Xunit;
 
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
 
 namespace EZConfigEditor.Tests
 {
-    /// <summary>Files the tests write, and the editor's main window opened on them.</summary>
+    /// <summary>Files the tests write, and the editor's main window driven as a user would.</summary>
     static class TestFiles
     {
         public const string Exm =
@@ -38,6 +41,91 @@ namespace EZConfigEditor.Tests
             form.Show();
             Application.DoEvents();
             return form;
+        }
+
+        public static FrmMain OpenSample(params string[] more)
+        {
+            string[] args = new string[more.Length + 2];
+            args[0] = "/f";
+            args[1] = Write("sample.exm", Exm);
+            more.CopyTo(args, 2);
+            return Open(args);
+        }
+
+        /// <summary>Selects the section at the given path of names below the root.</summary>
+        public static XmlSectionTreeNode Select(FrmMain form, params string[] path)
+        {
+            TreeNode node = form.xTree.Nodes[0];
+            foreach (string name in path)
+                node = form.xTree.FindNodeByName((XmlSectionTreeNode)node, name);
+            form.xTree.SelectedNode = node;
+            Application.DoEvents();
+            return (XmlSectionTreeNode)node;
+        }
+
+        public static void Focus(Control control)
+        {
+            control.Focus();
+            Application.DoEvents();
+        }
+
+        public static void SelectKeys(FrmMain form, params int[] indices)
+        {
+            Focus(form.xList);
+            form.xList.ClearSelected();
+            foreach (int i in indices)
+                form.xList.Items[i].Selected = true;
+        }
+
+        public static string[] KeyNames(FrmMain form)
+        {
+            string[] names = new string[form.xList.Items.Count];
+            for (int i = 0; i < names.Length; i++)
+                names[i] = form.xList.Items[i].Text;
+            return names;
+        }
+
+        public static string[] ChildNames(TreeNode node)
+        {
+            string[] names = new string[node.Nodes.Count];
+            for (int i = 0; i < names.Length; i++)
+                names[i] = node.Nodes[i].Text;
+            return names;
+        }
+
+        /// <summary>Pops up the control's context menu and clicks the item whose text starts so.</summary>
+        public static void ClickContextItem(FrmMain form, Control control, string text)
+        {
+            ContextMenu menu = control == form.xList ? form.contextMenuxList : form.contextMenuxTree;
+            form.uiCommon.ContextMenu_Popup(menu, EventArgs.Empty, control);
+            foreach (MenuItem item in menu.MenuItems)
+            {
+                if (item.Text.StartsWith(text))
+                {
+                    item.PerformClick();
+                    Application.DoEvents();
+                    return;
+                }
+            }
+            throw new Exception("No context menu item " + text);
+        }
+
+        public static string[] ContextItems(FrmMain form, Control control)
+        {
+            ContextMenu menu = control == form.xList ? form.contextMenuxList : form.contextMenuxTree;
+            form.uiCommon.ContextMenu_Popup(menu, EventArgs.Empty, control);
+            string[] texts = new string[menu.MenuItems.Count];
+            for (int i = 0; i < texts.Length; i++)
+                texts[i] = menu.MenuItems[i].Text;
+            return texts;
+        }
+
+        /// <summary>Raises a key press on the control, as typing it would.</summary>
+        public static void Press(Control control, char key)
+        {
+            typeof(Control).GetMethod("OnKeyPress", BindingFlags.NonPublic | BindingFlags.Instance)
+                .Invoke(control, new object[] { new KeyPressEventArgs(key) });
+            Application.DoEvents();
         }
     }
 }
