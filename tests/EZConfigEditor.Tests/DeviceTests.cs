@@ -42,7 +42,7 @@ namespace EZConfigEditor.Tests
                 edit.Show();
                 Application.DoEvents();
                 edit.txtValue.Text = "changed";
-                object trap = Field(Field(edit, "hotKeys"), "wndListener");
+                object trap = TestFiles.Field(TestFiles.Field(edit, "hotKeys"), "wndListener");
                 Message hotKey = new Message();
                 hotKey.Msg = 786;
                 hotKey.WParam = (IntPtr)(int)Keys.Escape;
@@ -51,11 +51,6 @@ namespace EZConfigEditor.Tests
                 Assert.True(edit.IsDisposed);
             }
             Assert.Equal("v", XmlConfigNode.GetKeyValue((XmlElement)xml.DocumentElement.FirstChild));
-        }
-
-        static object Field(object target, string name)
-        {
-            return target.GetType().GetField(name, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(target);
         }
 
         [Fact]

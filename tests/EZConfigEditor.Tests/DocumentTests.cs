@@ -64,7 +64,7 @@ namespace EZConfigEditor.Tests
                     props.Show();
                     props.txtPath.Text = @"\honeywell\app.exe";
                     Assert.Equal("/exm \"\\honeywell\\sample.exm\"", props.txtArgs.Text);
-                    ((CheckBox)Field(props, "chkWait")).Checked = true;
+                    ((CheckBox)TestFiles.Field(props, "chkWait")).Checked = true;
                     props.Close();
                 }
                 Assert.Equal(@"\honeywell\app.exe", xcd.GetReservedAppRun());
@@ -86,7 +86,7 @@ namespace EZConfigEditor.Tests
                 using (FrmProperties props = new FrmProperties(xcd, UICommon.NEWDOC_NAME, false))
                 {
                     props.Show();
-                    CheckBox execute = (CheckBox)Field(props, "chkExecute");
+                    CheckBox execute = (CheckBox)TestFiles.Field(props, "chkExecute");
                     Assert.True(execute.Checked);
                     typeof(Control).GetMethod("OnClick", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(execute, new object[] { System.EventArgs.Empty });
                     Assert.Equal("", props.txtPath.Text);
@@ -115,11 +115,6 @@ namespace EZConfigEditor.Tests
                 Assert.Null(xcd.GetReservedEZConfigSection());
                 Assert.Equal(XmlConfigDoc.EXMVERSION, xcd.Version);
             }
-        }
-
-        static object Field(object target, string name)
-        {
-            return target.GetType().GetField(name, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(target);
         }
     }
 }

@@ -120,6 +120,12 @@ namespace EZConfigEditor.Tests
             return texts;
         }
 
+        /// <summary>Reads a private field of a form or helper.</summary>
+        public static object Field(object target, string name)
+        {
+            return target.GetType().GetField(name, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(target);
+        }
+
         /// <summary>Raises a key press on the control, as typing it would.</summary>
         public static void Press(Control control, char key)
         {
