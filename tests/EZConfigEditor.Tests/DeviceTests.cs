@@ -1,4 +1,5 @@
 using System;
+using System.IO;
 using System.Reflection;
 using System.Windows.Forms;
 using System.Xml;
@@ -51,6 +52,37 @@ namespace EZConfigEditor.Tests
                 Assert.True(edit.IsDisposed);
             }
             Assert.Equal("v", XmlConfigNode.GetKeyValue((XmlElement)xml.DocumentElement.FirstChild));
+        }
+
+        [Fact]
+        public void CtrlXCutsOnlyWhatTheCutRulesAllow()
+        {
+            string file = TestFiles.Write("locked.exm", TestFiles.Exm.Replace("<Section name=\"Network\"", "<Section name=\"Network\" flags=\"64\""));
+            using (FrmMain form = TestFiles.Open("/f", file))
+            {
+                TestFiles.Focus(form.xTree);
+                TestFiles.Press(form.xTree, (char)24);
+                Assert.Equal(new[] { "Network", "Other" }, TestFiles.ChildNames(form.xTree.Nodes[0]));
+                TestFiles.Select(form, "Network");
+                TestFiles.SelectKeys(form, 0);
+                TestFiles.Press(form.xList, (char)24);
+                Assert.Equal(new[] { "Host", "Port" }, TestFiles.KeyNames(form));
+                Assert.False(form.uiCommon.fRemindSave);
+            }
+        }
+
+        [Fact]
+        public void LaunchSavesTheDocumentAndThenStartsTheClient()
+        {
+            Directory.CreateDirectory("/honeywell");
+            File.Copy(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "../../../../../stubs/EZConfigPPC.exe"), "/honeywell/EZConfigPPC.exe", true);
+            using (FrmMain form = TestFiles.OpenSample())
+            {
+                form.xTree.XCD.SetReservedAppRunKeys(@"\honeywell\app.exe", "", false);
+                ((MenuItem)TestFiles.Field(form, "launchAppMenuItem")).PerformClick();
+                Assert.Contains("app.exe", File.ReadAllText(form.uiCommon.ConfigFileName));
+                Assert.False(form.uiCommon.fRemindConsume);
+            }
         }
 
         [Fact]

@@ -1,3 +1,5 @@
+using System.Drawing;
+using System.Reflection;
 using System.Windows.Forms;
 using System.Xml;
 using EZConfig_Editor;
@@ -37,6 +39,50 @@ namespace EZConfigEditor.Tests
                 Assert.False(edit.cbValueType.Visible);
                 edit.fCanceled = true;
                 edit.Close();
+            }
+        }
+
+        [Fact]
+        public void ModifyStoresTheTypeChosenForARegistryKeyOnceTheDialogIsClosed()
+        {
+            string reg = TestFiles.Write("modify.reg", "REGEDIT4\n\n[HKEY_LOCAL_MACHINE\\Software\\Demo]\n\"Mode\"=\"fast\"\n");
+            using (FrmMain form = TestFiles.Open("/f", reg))
+            {
+                TestFiles.Select(form, "HKEY_LOCAL_MACHINE", "Software", "Demo");
+                TestFiles.SelectKeys(form, 0);
+                ListViewItemEx item = (ListViewItemEx)form.xList.Items[0];
+                XmlElement key = (XmlElement)item.Tag;
+                using (FrmEdit edit = new FrmEdit(key, false))
+                {
+                    edit.Show();
+                    Application.DoEvents();
+                    edit.cbValueType.SelectedItem = XmlConfigRegValueTypes.REG_DWORD;
+                    edit.txtValue.Text = "5";
+                    edit.Hide();
+                    form.uiCommon.StoreKeyEdits(edit, key, item, 0);
+                }
+                Assert.Equal(XmlConfigRegValueTypes.REG_DWORD, XmlConfigNode.GetKeyRegType(key));
+                Assert.Equal("REG_DWORD", item.SubItems[1].Text);
+            }
+        }
+
+        [Fact]
+        public void DoubleClickOnAKeyLeavesItsCheckBoxAsItWas()
+        {
+            using (FrmMain form = TestFiles.OpenSample())
+            {
+                TestFiles.Select(form, "Network");
+                ListViewItemEx host = (ListViewItemEx)form.xList.Items[0];
+                XmlElement key = (XmlElement)host.Tag;
+                Control rows = (Control)typeof(ListView).GetField("item_control", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(form.xList);
+                Point on = host.GetBounds(ItemBoundsPortion.Label).Location - (Size)rows.Location + new Size(2, 2);
+                MouseEventArgs second = new MouseEventArgs(MouseButtons.Left, 2, on.X, on.Y, 0);
+                typeof(Control).GetMethod("OnMouseDown", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(rows, new object[] { second });
+                Assert.True(XmlConfigNode.IsNodeEnabled(key));
+                MouseEventArgs release = new MouseEventArgs(MouseButtons.Left, 1, on.X, rows.Height - 1, 0);
+                typeof(Control).GetMethod("OnMouseUp", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(rows, new object[] { release });
+                Assert.True(host.Checked);
+                Assert.False(form.uiCommon.fRemindSave);
             }
         }
 

@@ -46,12 +46,16 @@ namespace EZConfigEditor.Tests
                 "<Section name=\"S\"/></ConfigDoc>\n");
             XmlConfigDoc doc = new XmlConfigDoc(file, XmlConfigDocSourceTypes.XMLFILE, false);
             Assert.Equal("1.0.0", doc.Version);
+            XmlConfigDoc bare = new XmlConfigDoc(TestFiles.Write("bare.exm", "<ConfigDoc name=\"bare\"><Section name=\"S\"/></ConfigDoc>\n"), XmlConfigDocSourceTypes.XMLFILE, false);
+            Assert.Equal("1.0.0", bare.Version);
             using (FrmMain form = TestFiles.Open())
             {
                 form.uiCommon.UpgradeXmlVersion(doc);
+                form.uiCommon.UpgradeXmlVersion(bare);
             }
             Assert.Equal(XmlConfigDoc.EXMVERSION, doc.Version);
             Assert.Null(doc.Root.SelectSingleNode("LANLETIXReserved/Key[@name='EditorVersion']"));
+            Assert.Equal(XmlConfigDoc.EXMVERSION, bare.Version);
         }
 
         [Fact]
@@ -112,9 +116,11 @@ namespace EZConfigEditor.Tests
                 form.uiCommon.LoadFile(TestFiles.Write("autorun.ini", "[Program0]\nProgram=\\Program Files\\Hhpstart.exe\n"), UICommon.FileTypes.INI, true);
                 Assert.Equal(new[] { "Programs" }, TestFiles.ChildNames(form.xTree.Nodes[0]));
                 Assert.Equal(new[] { "Hhpstart" }, TestFiles.ChildNames(form.xTree.Nodes[0].Nodes[0]));
-                form.uiCommon.LoadFile(TestFiles.Write("rasman.ini", "[Settings]\nConnectoid=Work\n"), UICommon.FileTypes.INI, true);
-                TestFiles.Select(form, "Settings");
+                form.uiCommon.LoadFile(TestFiles.Write("rasman.ini", "[Settings]\nConnectoid=Work\nRetry=3\n"), UICommon.FileTypes.INI, true);
+                XmlElement settings = TestFiles.Select(form, "Settings").XSectionNode;
                 Assert.Contains("AutoConnectOnDock", TestFiles.KeyNames(form));
+                Assert.Single(TestFiles.KeyNames(form), "Retry");
+                Assert.Equal("3", XmlConfigNode.GetKeyValue(XmlConfigNode.FindKeyByName(settings, "Retry")));
                 Assert.Equal("/restart /exm %filename", form.xTree.XCD.GetReservedAppRunArgs());
             }
         }

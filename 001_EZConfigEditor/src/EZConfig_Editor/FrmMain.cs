@@ -633,14 +633,14 @@ namespace EZConfig_Editor
         {
             //Save file
             uiCommon.fileMenu_Popup(sender, e);
+            bool fSaved;
             if (this.saveMenuItem.Enabled)
-            { uiCommon.saveMenuItem_Click(sender, e); }
+            { fSaved = uiCommon.saveMenuItem_Click(sender, e); }
             else
-            { uiCommon.saveAsMenuItem_Click(sender, e); }
+            { fSaved = uiCommon.saveAsMenuItem_Click(sender, e); }
 
-            //Then execute EXE
-            uiCommon.fileMenu_Popup(sender, e);
-            if (this.saveMenuItem.Enabled)
+            //Then execute EXE, only when the file was written
+            if (fSaved)
             { 
                 // XCD is not checked for null here. toolsMenu_Popup enables this item only when
                 // XCD exists and CanExecute is true.

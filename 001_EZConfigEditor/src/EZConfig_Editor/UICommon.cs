@@ -452,7 +452,14 @@ namespace EZConfig_Editor
 			}
 			FrmEdit frmedit = new FrmEdit(node, fAdmin);
 			frmedit.ShowDialog();
+			StoreKeyEdits(frmedit, node, item, column);
+		}
 
+		/// <summary>
+		/// Stores into the list what the closed Modify dialog holds, unless it was cancelled.
+		/// </summary>
+		internal void StoreKeyEdits(FrmEdit frmedit, XmlElement node, ListViewItemEx item, int column)
+		{
 			bool fDirty = false;
 			if (!frmedit.fCanceled)
 			{
@@ -464,7 +471,7 @@ namespace EZConfig_Editor
 					fDirty |= xList.SetItemValue(index, frmedit.txtValue.Text);
 				if (!frmedit.txtDesc.ReadOnly)
 					fDirty |= xList.SetItemDescription(index, frmedit.txtDesc.Text);
-				if (frmedit.cbValueType.Enabled && frmedit.cbValueType.Visible)
+				if (frmedit.cbValueType.Enabled && XmlConfigNode.IsNodeRegEntry(node))
 					fDirty |= xList.SetItemRegType(index, (XmlConfigRegValueTypes)frmedit.cbValueType.SelectedItem);
 			}
 			// Force item edition validation
@@ -739,19 +746,18 @@ namespace EZConfig_Editor
 			LoadFile(openFileDialog.FileName, fileType, false);
 		}
 
-		internal void saveMenuItem_Click(object sender, System.EventArgs e)
+		internal bool saveMenuItem_Click(object sender, System.EventArgs e)
 		{
 			if (fINI || ConfigFileName == NEWDOC_NAME)
 			{
-				SaveFileAs();
-				return;
+				return SaveFileAs();
 			}
-            SaveFile(ConfigFileName);
+            return SaveFile(ConfigFileName);
 		}
 
-		internal void saveAsMenuItem_Click(object sender, System.EventArgs e)
+		internal bool saveAsMenuItem_Click(object sender, System.EventArgs e)
 		{
-            SaveFileAs();
+            return SaveFileAs();
 		}
 
 		internal void propertiesMenuItem_Click(object sender, System.EventArgs e)
@@ -1443,13 +1449,16 @@ namespace EZConfig_Editor
 		{
 			if (xList.Focused) 
 			{
+				if (xList.SelectedIndices.Count == 0 || !xList.CanCutToClipboard()) return;
 				xList.CutToClipboard();
 			}
 			else if (xTree.Focused)
 			{
 				XmlSectionTreeNode node = (XmlSectionTreeNode)xTree.SelectedNode;
+				if (!node.CanCutToClipboard()) return;
 				node.CutToClipboard();
 			}
+			else return;
 			fRemindSave = true;
 		}
 		internal void copyMenuItem_Click(object sender, System.EventArgs e)

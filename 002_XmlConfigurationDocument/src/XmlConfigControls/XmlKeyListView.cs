@@ -69,6 +69,11 @@ namespace XmlConfigControls
         public bool fAdmin = false;
 
         public bool PreventClickOnCheckBox = true;
+        // A double-click while PreventClickOnCheckBox is on leaves the check box as it was. Where
+        // the list flips it anyway, the item is set back before it is activated, or on mouse up.
+        private bool fDoubleClicked = false;
+        private ListViewItem flippedItem = null;
+        private bool fFlippedItemChecked;
 
 		// Used when dropping - so we know if we have been handled
 		public bool DragDropAlreadyProcessed = false;
@@ -629,6 +634,46 @@ namespace XmlConfigControls
          * 
          * 
         /***************/
+
+        protected override void OnMouseDown(MouseEventArgs e)
+        {
+            fDoubleClicked = PreventClickOnCheckBox && e.Clicks > 1;
+            base.OnMouseDown(e);
+        }
+
+        protected override void OnItemActivate(EventArgs e)
+        {
+            RestoreFlippedItem();
+            base.OnItemActivate(e);
+        }
+
+        protected override void OnMouseUp(MouseEventArgs e)
+        {
+            RestoreFlippedItem();
+            base.OnMouseUp(e);
+        }
+
+        private void RestoreFlippedItem()
+        {
+            fDoubleClicked = false;
+            if (flippedItem != null)
+            {
+                flippedItem.Checked = fFlippedItemChecked;
+                flippedItem = null;
+            }
+        }
+
+        protected override void OnItemCheck(ItemCheckEventArgs ice)
+        {
+            if (fDoubleClicked)
+            {
+                ice.NewValue = ice.CurrentValue;
+                flippedItem = Items[ice.Index];
+                fFlippedItemChecked = ice.CurrentValue == CheckState.Checked;
+                return;
+            }
+            base.OnItemCheck(ice);
+        }
 
 		private void SetChecked(ListViewItemEx lvi, bool state)
 		{

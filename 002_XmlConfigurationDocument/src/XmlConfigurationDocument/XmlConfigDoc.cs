@@ -112,6 +112,8 @@ namespace XmlConfigurationDocument
 
 			set
 			{
+				// A document without a reserved node gets one first.
+				AddReservedNode();
 				// Version 1.0.0 is written under the old "EditorVersion" key and "EXMVersion" is
 				// dropped, so the getter, which reads only "EXMVersion", then reports the 1.0.0
 				// default.

@@ -586,21 +586,34 @@ namespace XmlConfigurationDocument
 			XmlConfigNode.SetNodeDescription(xDoc.Root, XmlConfigNode.GetNodeDescription(xDoc.Root) + " [Automatically converted from RasMan INI file]");
 
 			XmlConfigNode.LockNode(xSection, XmlConfigNodeLockFlags.LOCKED_NAME | XmlConfigNodeLockFlags.LOCKED_KEYS);
-			// These keys are added without checking for existing ones, so a key already in the
-			// file appears twice.
-			XmlConfigNode.AddNewKey(xSection, null, "AudioNotification", "1", "Enable and disable audio notifications:\r\n0=Disable\r\n1=Enable.");
-			XmlConfigNode.AddNewKey(xSection, null, "AutoConnectOnDock", "1", "Enable and disable automatic connection when the device is docked:\r\n0=Disable\r\n1=On AC Power Event\r\n2=On  RS232/USB Connect Event");
-			XmlConfigNode.AddNewKey(xSection, null, "AutoConnectOnStartUp", "1", "Enable and disable automatic connection when RASMan is started:\r\n0=Disable\r\n1=Enable\r\n\r\nNote: RASMan will only initiate a connection if the device is docked and AC power is detected.");
-			XmlConfigNode.AddNewKey(xSection, null, "ConnectDelay", "1000", "Specify connect delay in ms (i.e 1000 is 1 second");
-			XmlConfigNode.AddNewKey(xSection, null, "Debug", "0", "Enable and disable logging of debug information to /honeywell/rasman.log:\r\n0=Disable\r\n1=Enable");
-			XmlConfigNode.AddNewKey(xSection, null, "DisableActiveSync", "1", "Enable and disable automatic connection to ActiveSync when RASman is running:\r\n0=Disable\r\n1=Enable");
-			XmlConfigNode.AddNewKey(xSection, null, "Retry", "10", "Specify retry count.");
-			XmlConfigNode.AddNewKey(xSection, null, "RetryDelay", "500", "Specify retry delay in ms (i.e 1000 is 1 second)");
-			XmlConfigNode.AddNewKey(xSection, null, "ShowError", "1", "Enables or disables error messages:\r\n0=Disable\r\n1=Enable");
-			XmlConfigNode.AddNewKey(xSection, null, "ShowStatus", "1", "Enables or disables status dialogs:\r\n0=Disable\r\n1=Enable");
-			XmlConfigNode.AddNewKey(xSection, null, "StatusMessageDelay", "25", "Specify a delay in ms (i.e 1000 is 1 second) to apply after status and error messages are displayed");
-			XmlConfigNode.AddNewKey(xSection, null, "StopOnCriticalError", "1", "Forces RASMan to stop on errors:\r\n0=Disable\r\n1=Enable");
-			XmlConfigNode.AddNewKey(xSection, null, "TrayIcon", "1", "Enables or disables the RASMan tray icon:\r\n0=Disable\r\n1=Enable");
+			// Keys are added only when missing, so values already in the file are never
+			// overwritten or repeated.
+			if (XmlConfigNode.FindKeyByName(xSection, "AudioNotification") == null)
+				XmlConfigNode.AddNewKey(xSection, null, "AudioNotification", "1", "Enable and disable audio notifications:\r\n0=Disable\r\n1=Enable.");
+			if (XmlConfigNode.FindKeyByName(xSection, "AutoConnectOnDock") == null)
+				XmlConfigNode.AddNewKey(xSection, null, "AutoConnectOnDock", "1", "Enable and disable automatic connection when the device is docked:\r\n0=Disable\r\n1=On AC Power Event\r\n2=On  RS232/USB Connect Event");
+			if (XmlConfigNode.FindKeyByName(xSection, "AutoConnectOnStartUp") == null)
+				XmlConfigNode.AddNewKey(xSection, null, "AutoConnectOnStartUp", "1", "Enable and disable automatic connection when RASMan is started:\r\n0=Disable\r\n1=Enable\r\n\r\nNote: RASMan will only initiate a connection if the device is docked and AC power is detected.");
+			if (XmlConfigNode.FindKeyByName(xSection, "ConnectDelay") == null)
+				XmlConfigNode.AddNewKey(xSection, null, "ConnectDelay", "1000", "Specify connect delay in ms (i.e 1000 is 1 second");
+			if (XmlConfigNode.FindKeyByName(xSection, "Debug") == null)
+				XmlConfigNode.AddNewKey(xSection, null, "Debug", "0", "Enable and disable logging of debug information to /honeywell/rasman.log:\r\n0=Disable\r\n1=Enable");
+			if (XmlConfigNode.FindKeyByName(xSection, "DisableActiveSync") == null)
+				XmlConfigNode.AddNewKey(xSection, null, "DisableActiveSync", "1", "Enable and disable automatic connection to ActiveSync when RASman is running:\r\n0=Disable\r\n1=Enable");
+			if (XmlConfigNode.FindKeyByName(xSection, "Retry") == null)
+				XmlConfigNode.AddNewKey(xSection, null, "Retry", "10", "Specify retry count.");
+			if (XmlConfigNode.FindKeyByName(xSection, "RetryDelay") == null)
+				XmlConfigNode.AddNewKey(xSection, null, "RetryDelay", "500", "Specify retry delay in ms (i.e 1000 is 1 second)");
+			if (XmlConfigNode.FindKeyByName(xSection, "ShowError") == null)
+				XmlConfigNode.AddNewKey(xSection, null, "ShowError", "1", "Enables or disables error messages:\r\n0=Disable\r\n1=Enable");
+			if (XmlConfigNode.FindKeyByName(xSection, "ShowStatus") == null)
+				XmlConfigNode.AddNewKey(xSection, null, "ShowStatus", "1", "Enables or disables status dialogs:\r\n0=Disable\r\n1=Enable");
+			if (XmlConfigNode.FindKeyByName(xSection, "StatusMessageDelay") == null)
+				XmlConfigNode.AddNewKey(xSection, null, "StatusMessageDelay", "25", "Specify a delay in ms (i.e 1000 is 1 second) to apply after status and error messages are displayed");
+			if (XmlConfigNode.FindKeyByName(xSection, "StopOnCriticalError") == null)
+				XmlConfigNode.AddNewKey(xSection, null, "StopOnCriticalError", "1", "Forces RASMan to stop on errors:\r\n0=Disable\r\n1=Enable");
+			if (XmlConfigNode.FindKeyByName(xSection, "TrayIcon") == null)
+				XmlConfigNode.AddNewKey(xSection, null, "TrayIcon", "1", "Enables or disables the RASMan tray icon:\r\n0=Disable\r\n1=Enable");
 
             xDoc.SetReservedAppRunKeys(@"\program files\power tools\rasman.exe", "/restart /exm %filename", false);
 
