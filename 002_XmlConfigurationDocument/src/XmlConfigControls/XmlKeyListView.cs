@@ -668,8 +668,12 @@ namespace XmlConfigControls
             if (fDoubleClicked)
             {
                 ice.NewValue = ice.CurrentValue;
-                flippedItem = Items[ice.Index];
-                fFlippedItemChecked = ice.CurrentValue == CheckState.Checked;
+                // This host flips a box that is double-clicked twice: the first state is kept.
+                if (flippedItem == null)
+                {
+                    flippedItem = Items[ice.Index];
+                    fFlippedItemChecked = ice.CurrentValue == CheckState.Checked;
+                }
                 return;
             }
             base.OnItemCheck(ice);
