@@ -14,13 +14,22 @@ namespace EZConfigEditor.Tests
         [Fact]
         public void SelectingASectionFillsTheListWithItsKeys()
         {
-            using (FrmMain form = TestFiles.OpenSample())
+            using (FrmMain form = TestFiles.Open("/f", TestFiles.Write("cdata.exm", TestFiles.Exm.Replace(">device1<", "><![CDATA[device1]]><"))))
             {
-                TestFiles.Select(form, "Network");
+                XmlSectionTreeNode network = TestFiles.Select(form, "Network");
                 Assert.Equal(new[] { "Host", "Port" }, TestFiles.KeyNames(form));
+                Assert.Equal("device1", form.xList.Items[0].SubItems[form.xList.ColIndexValue].Text);
                 Assert.Equal("8080", form.xList.Items[1].SubItems[form.xList.ColIndexValue].Text);
+                Assert.Same(XmlConfigNode.FindKeyByName(network.XSectionNode, "Port"), form.xList.Items[1].Tag);
                 TestFiles.Select(form, "Other");
                 Assert.Empty(form.xList.Items);
+
+                // The arrow keys move through the tree.
+                TestFiles.Select(form, "Network");
+                typeof(Control).GetMethod("OnKeyDown", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(form.xTree, new object[] { new KeyEventArgs(Keys.Down) });
+                Application.DoEvents();
+                Assert.Equal("Sub", form.xTree.SelectedNode.Text);
+                Assert.Equal(new[] { "A" }, TestFiles.KeyNames(form));
             }
         }
 
@@ -28,7 +37,8 @@ namespace EZConfigEditor.Tests
         public void ModifyDialogBlanksAnEncryptedValueAndHidesTheTypeRowOfAPlainKey()
         {
             XmlDocument xml = new XmlDocument();
-            xml.LoadXml("<ConfigDoc name=\"d\"><Section name=\"S\"><Key name=\"Pin\" flags=\"32\">c2VjcmV0</Key></Section></ConfigDoc>");
+            xml.LoadXml("<ConfigDoc name=\"d\"><Section name=\"S\"><Key name=\"Pin\" flags=\"32\">c2VjcmV0</Key>" +
+                        "<Key name=\"Port\" flags=\"32\" min=\"1\" max=\"9\">c2VjcmV0</Key></Section></ConfigDoc>");
             XmlElement key = (XmlElement)xml.SelectSingleNode("//Key");
             using (FrmEdit edit = new FrmEdit(key, true))
             {
@@ -37,6 +47,28 @@ namespace EZConfigEditor.Tests
                 Assert.Equal("", edit.txtValue.Text);
                 Assert.Contains("[Encrypted]", edit.lblValue.Text);
                 Assert.False(edit.cbValueType.Visible);
+                edit.fCanceled = true;
+                edit.Close();
+            }
+            // OK on an untouched encrypted range does not take the range control's placeholder as
+            // the new value: it is refused and the dialog stays open.
+            using (FrmEdit edit = new FrmEdit((XmlElement)key.NextSibling, true))
+            {
+                edit.Show();
+                Application.DoEvents();
+                Assert.Equal(1, TestFiles.ClosingMessageBoxes(edit.Close));
+                Assert.Equal("", edit.txtValue.Text);
+                Assert.True(edit.Visible);
+                edit.fCanceled = true;
+                edit.Close();
+            }
+            // A section shows its description label above the description box.
+            using (FrmEdit edit = new FrmEdit((XmlElement)key.ParentNode, true))
+            {
+                edit.Show();
+                Application.DoEvents();
+                Assert.Equal(edit.lblValue.Top, edit.lblDesc.Top);
+                Assert.True(edit.lblDesc.Top < edit.txtDesc.Top);
                 edit.fCanceled = true;
                 edit.Close();
             }
@@ -266,6 +298,7 @@ namespace EZConfigEditor.Tests
                 Assert.False(XmlConfigNode.IsNodeEnabled(sub));
                 Assert.False(XmlConfigNode.IsNodeEnabled(XmlConfigNode.FindKeyByName(sub, "A")));
                 Assert.False(form.xList.Items[0].Checked);
+                Assert.Equal(ControlColors.DISABLED, ((TreeNode)network).ForeColor);
 
                 form.uiCommon.enableMenuItem_Click(new MenuItem("Enable All"), null);
                 Assert.True(XmlConfigNode.IsNodeEnabled(XmlConfigNode.FindKeyByName(sub, "A")));
@@ -317,6 +350,8 @@ namespace EZConfigEditor.Tests
                 Assert.True(XmlConfigNode.IsNodeMergeExclusive(network.XSectionNode));
                 TestFiles.ClickContextItem(form, form.xTree, "Set to Delete + Add");
                 Assert.True(XmlConfigNode.IsNodeMergeReplace(network.XSectionNode));
+                // Choosing the mode the section already has keeps the earlier changes to save.
+                TestFiles.ClickContextItem(form, form.xTree, "Set to Delete + Add");
                 Assert.True(form.uiCommon.fRemindSave);
             }
         }

@@ -97,7 +97,7 @@ namespace EZConfigEditor.Tests
                 { "[MenuEntries]\n0=Item\n[Item]\nName=x\n", "Menu", @"\Program Files\Power Tools\EZMenu.exe" },
                 { "[VKMapping]\nA=1\n", "Scanwedge INI", @"\program files\power tools\scanwedge.exe" },
                 { "[Settings]\nConnectoid=Work\nPortDecode=1\n", "RasMan INI", @"\program files\power tools\rasman.exe" },
-                { "[Settings]\nPortDecode=1\n", "RFSettings INI", @"\program files\power tools\rasman.exe" },
+                { "[Settings]\nPortDecode=1\n", "RFSettings INI", @"\program files\power tools\rfsettings.exe" },
                 { "[Settings]\nCurrentProfile=1\n", "ImageDemo INI", @"\Program Files\Demos\ImageDemo.exe" },
                 { "[Decode]\n[Symbologies]\n[Centering]\n", "ScanDemo INI", @"\Program Files\Demos\ScanDemo.exe" },
             };
@@ -113,9 +113,10 @@ namespace EZConfigEditor.Tests
             }
             using (FrmMain form = TestFiles.Open())
             {
-                form.uiCommon.LoadFile(TestFiles.Write("autorun.ini", "[Program0]\nProgram=\\Program Files\\Hhpstart.exe\n"), UICommon.FileTypes.INI, true);
+                string autorun = TestFiles.Write("autorun.ini", "[Program0]\nProgram=\\Program Files\\Hhpstart.exe\n[Program1]\nProgram=\\Windows\\startup\n");
+                Assert.Equal(0, TestFiles.ClosingMessageBoxes(() => form.uiCommon.LoadFile(autorun, UICommon.FileTypes.INI, true)));
                 Assert.Equal(new[] { "Programs" }, TestFiles.ChildNames(form.xTree.Nodes[0]));
-                Assert.Equal(new[] { "Hhpstart" }, TestFiles.ChildNames(form.xTree.Nodes[0].Nodes[0]));
+                Assert.Equal(new[] { "Hhpstart", "Startup" }, TestFiles.ChildNames(form.xTree.Nodes[0].Nodes[0]));
                 form.uiCommon.LoadFile(TestFiles.Write("rasman.ini", "[Settings]\nConnectoid=Work\nRetry=3\n"), UICommon.FileTypes.INI, true);
                 XmlElement settings = TestFiles.Select(form, "Settings").XSectionNode;
                 Assert.Contains("AutoConnectOnDock", TestFiles.KeyNames(form));

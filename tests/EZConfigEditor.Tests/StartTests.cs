@@ -1,3 +1,4 @@
+using System.IO;
 using System.Linq;
 using System.Windows.Forms;
 using EZConfig_Editor;
@@ -16,6 +17,13 @@ namespace EZConfigEditor.Tests
                 Assert.Equal(new[] { "Network", "Other" }, TestFiles.ChildNames(form.xTree.Nodes[0]));
                 Assert.Equal(new[] { "RootKey" }, TestFiles.KeyNames(form));
                 Assert.False(form.uiCommon.fINI);
+
+                // A remote document is read from the temporary copy of its content.
+                form.uiCommon.fRemote = true;
+                File.WriteAllText(form.uiCommon.TEMPFILE, TestFiles.Exm.Replace("\"Other\"", "\"Remote\""));
+                Assert.Equal(0, TestFiles.ClosingMessageBoxes(() => form.uiCommon.LoadFile(@"\remote\doc.exm", UICommon.FileTypes.Auto, false)));
+                Assert.Equal(new[] { "Network", "Remote" }, TestFiles.ChildNames(form.xTree.Nodes[0]));
+                Assert.False(File.Exists(form.uiCommon.TEMPFILE));
             }
         }
 

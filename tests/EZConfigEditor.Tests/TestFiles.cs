@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Linq;
 using System.Reflection;
 using System.Windows.Forms;
 using EZConfig_Editor;
@@ -124,6 +125,27 @@ namespace EZConfigEditor.Tests
         public static object Field(object target, string name)
         {
             return target.GetType().GetField(name, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(target);
+        }
+
+        /// <summary>Runs the action, closing each message box it shows; returns how many it showed.</summary>
+        public static int ClosingMessageBoxes(Action action)
+        {
+            int shown = 0;
+            using (Timer timer = new Timer())
+            {
+                timer.Interval = 100;
+                timer.Tick += delegate
+                {
+                    foreach (Form open in Application.OpenForms.Cast<Form>().Where(f => f.GetType().Name == "MessageBoxForm").ToArray())
+                    {
+                        shown++;
+                        open.Close();
+                    }
+                };
+                timer.Start();
+                action();
+            }
+            return shown;
         }
 
         /// <summary>Raises a key press on the control, as typing it would.</summary>

@@ -31,6 +31,7 @@ namespace EZConfig_Editor
         private bool fMin;
         private bool fMax;
         private bool fOnce;
+        private bool fRangeEdited;
 
         private MainMenu mainMenu1;
 
@@ -140,8 +141,13 @@ namespace EZConfig_Editor
             }
 
             // When the list or range control replaces the text box, the description is pulled up
-            // to 5 pixels under that control and grows by the same amount.
-            if (!txtValue.Visible)
+            // to 5 pixels under that control and grows by the same amount. A section shows
+            // neither, so only its description label moves up, to the hidden value label's place.
+            if (mode == DlgMode.Section)
+            {
+                lblDesc.Top = lblValue.Top;
+            }
+            else if (!txtValue.Visible)
             {
                 int h;
                 if (udValue.Visible)
@@ -339,7 +345,7 @@ namespace EZConfig_Editor
                 txtValue.Text = (string)cbValue.SelectedValue;
             }
 
-            if (udValue.Visible)
+            if (udValue.Visible && (!fEncrypted || fRangeEdited))
             {
                 txtValue.Text = udValue.Text;
             }
@@ -386,9 +392,9 @@ namespace EZConfig_Editor
                 {
                     // A bound that does not parse is ignored, but the range control still replaces
                     // the text box.
+                    udValue.Visible = true;
                     minVal = XmlConfigurationDocument.XmlConfigNode.StringToLong(min);
                     udValue.Minimum = Convert.ToDecimal(minVal);
-                    udValue.Visible = true;
                 }
                 catch (Exception)
                 {
@@ -471,13 +477,14 @@ namespace EZConfig_Editor
                 }
 
                 // The stored encrypted value is never shown; the fields start empty and the range
-                // control at 0.
+                // control at 0, which is taken as a value only once the user changes it.
                 if (fEncrypted)
                 {
                     lblValue.Text += " [Encrypted]";
                     txtValue.Text = "";
                     cbValue.Text = "";
                     udValue.Text = "0";
+                    udValue.TextChanged += new EventHandler(udValue_TextChanged);
                 }
 
                 // A multiline TextBox needs CR LF to break lines, while the stored description
@@ -486,6 +493,11 @@ namespace EZConfig_Editor
 
                 AdjustControls();
             }
+        }
+
+        private void udValue_TextChanged(object sender, EventArgs e)
+        {
+            fRangeEdited = true;
         }
 
         private void FrmEdit_Closing(object sender, System.ComponentModel.CancelEventArgs e)

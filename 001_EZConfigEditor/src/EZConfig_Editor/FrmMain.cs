@@ -694,6 +694,7 @@ namespace EZConfig_Editor
         {
             FrmAbout frmAbout = new FrmAbout(this.xTree.XCD);
             frmAbout.ShowDialog();
+            frmAbout.Dispose();
             // Focus is returned to the tree after the modal dialog closes.
             this.xTree.Focus();
         }

@@ -97,11 +97,13 @@ namespace EZConfig_Editor
 
         public void UnRegisterAll()
         {
-            // Relies on UnRegister removing the entry; if the native call fails the entry stays
-            // and this loop never ends.
+            // An entry whose native unregister fails is dropped too, so this loop always ends.
             while (regId.Count > 0)
             {
-                UnRegister((int)regId[0]);
+                if (!UnRegister((int)regId[0]))
+                {
+                    regId.RemoveAt(0);
+                }
             }
         }
 

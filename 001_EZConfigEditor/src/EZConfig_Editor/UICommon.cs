@@ -160,14 +160,14 @@ namespace EZConfig_Editor
 		internal bool LoadFile(string filename, FileTypes fileType, bool fBatch)
 		{
 			bool rc = false;
-			string filenameNoTemp = filename;
+			string filenameNoTemp = fRemote ? TEMPFILE : filename;
 			// Auto detection tries XML first, then REG. Anything else is treated as INI or MNU, so
 			// an unrecognised file always ends up in the INI importer.
 			if (fileType == FileTypes.Auto)
 			{
-				if (IsXMLFile(filename))
+				if (IsXMLFile(filenameNoTemp))
 					fileType = FileTypes.EXM;
-				else if (IsREGFile(filename))
+				else if (IsREGFile(filenameNoTemp))
 					fileType = FileTypes.REG;
 				else // INI or MNU files
 					fileType = FileTypes.INI;
@@ -1231,9 +1231,7 @@ namespace EZConfig_Editor
 			{
 				// Enable the selected section
 				XmlSectionTreeNode item = (XmlSectionTreeNode)xTree.SelectedNode;
-				// This uses plain assignment, not |=. A no-op enable on a section therefore clears
-				// an earlier unsaved-changes flag.
-				fRemindSave = item.EnableNode(fAll);
+				fRemindSave |= item.EnableNode(fAll);
 				form.xTree_AfterSelect(null, null);
 			}
 		}
@@ -1253,7 +1251,7 @@ namespace EZConfig_Editor
 			{
 				// Disable the selected section
 				XmlSectionTreeNode item = (XmlSectionTreeNode)xTree.SelectedNode;
-				fRemindSave = item.DisableNode(true);
+				fRemindSave |= item.DisableNode(true);
 				form.xTree_AfterSelect(null, null);
 			}
 		}
@@ -1374,9 +1372,9 @@ namespace EZConfig_Editor
 			{
 				XmlSectionTreeNode item = (XmlSectionTreeNode)xTree.SelectedNode;
 				if (fUnlock)
-					fRemindSave = item.UnlockNode(fRecursive, lockType);
+					fRemindSave |= item.UnlockNode(fRecursive, lockType);
 				else
-					fRemindSave = item.LockNode(fRecursive, lockType);
+					fRemindSave |= item.LockNode(fRecursive, lockType);
 				form.xTree_AfterSelect(null, null);
 			}
 		}
@@ -1406,7 +1404,7 @@ namespace EZConfig_Editor
 			if (xTree.Focused) 
 			{
 				XmlSectionTreeNode item = (XmlSectionTreeNode)xTree.SelectedNode;
-				fRemindSave = item.SetMergeMode(mergeMode, fRecursive);
+				fRemindSave |= item.SetMergeMode(mergeMode, fRecursive);
 				form.xTree_AfterSelect(null, null);
 			}
 		}

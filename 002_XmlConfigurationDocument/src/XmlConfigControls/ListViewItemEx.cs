@@ -1,7 +1,6 @@
 #pragma warning disable 1591
 
 using System.Windows.Forms;
-using System.Drawing;
 
 namespace XmlConfigControls
 {
@@ -14,18 +13,5 @@ namespace XmlConfigControls
         public ListViewItemEx() : base () {}
         public ListViewItemEx(string text) : base (text) {}
         public ListViewItemEx(string[] items) : base (items) {}
-
-        Color _foreColor;
-        /// <summary>
-        /// This new ForeColor hides the base member, so its value does not reach the drawn item.
-        /// </summary>
-        public Color ForeColor { get {return _foreColor;} set {_foreColor = value;} }
-	    
-        object _tag;
-        /// <summary>
-        /// This new Tag hides the base Tag, so code that sees a ListViewItem reads a different
-        /// value.
-        /// </summary>
-        public object Tag { get {return _tag;} set {_tag = value;} }
     }
 }

@@ -114,10 +114,7 @@ namespace XmlConfigControls
             int c = -1;
             Columns.Clear();
             COL_NAME = 0;
-            // COL_MIN and COL_MAX are not reset here and can keep an index from an earlier layout.
-            // For now this does no harm because the column loop in AddItem only reaches indexes
-            // that exist.
-            COL_VALUE = COL_TYPE = COL_DESC = COL_DISABLED = COL_ID = COL_GROUP = -1;
+            COL_VALUE = COL_TYPE = COL_DESC = COL_DISABLED = COL_ID = COL_GROUP = COL_MIN = COL_MAX = -1;
 
             ColumnHeader nameHeader = new ColumnHeader();
             nameHeader.Width = DEF_WIDTH_NAME;

@@ -2,7 +2,6 @@
 
 using System;
 using System.Windows.Forms;
-using System.Drawing;
 using System.Xml;
 
 using XmlConfigurationDocument;
@@ -20,7 +19,6 @@ namespace XmlConfigControls
         /// updates the XML and the visible node together.
         /// </summary>
         XmlElement xSection;
-        Color _foreColor;
 
         /// <summary>
         /// Child nodes are built at once, so constructing a node builds the whole subtree below its
@@ -45,8 +43,6 @@ namespace XmlConfigControls
         /// </summary>
         bool fAdmin() { return TreeView != null && ((XmlSectionTreeView) TreeView).fAdmin; }
         public XmlElement XSectionNode { get { return xSection; } }
-        public Font NodeFont;
-        public Color BackColor;
         public bool IsRegistryDocument { get {return TreeView != null && ((XmlSectionTreeView) TreeView).XCD != null && ((XmlSectionTreeView) TreeView).XCD.IsRegistryDoc; }}
 
         /// <summary>
@@ -64,8 +60,6 @@ namespace XmlConfigControls
         public TreeNode PrevNode {
             get {return (Parent == null || Index - 1 < 0) ? null : Parent.Nodes[Index - 1];}
         }
-
-        public new Color ForeColor { get {return _foreColor;} set {_foreColor = value;} }
 
         private void InsertChildren() {
             Nodes.Clear();
@@ -101,7 +95,7 @@ namespace XmlConfigControls
 
         public int AddChild(int refIndex, string sectionName, string sectionDesc) {
             XmlElement last = null;
-            // The new section is placed in the XML after the element of the node at refIndex,
+            // The new section is placed in the XML before the element of the node at refIndex,
             // which keeps the XML order matching the tree order.
             if (refIndex >= 0) {
                 last = ((XmlSectionTreeNode)Nodes[refIndex]).xSection;
@@ -212,10 +206,8 @@ namespace XmlConfigControls
 
         public void DeleteNode() {
             XmlSectionTreeNode xParent = (XmlSectionTreeNode) Parent;
-            // The parent's section comes from the constructor, which never lets it be null. A root
-            // node has no Parent at all, so the cast gives null and reading it throws before this
-            // check is reached.
-            if (xParent.xSection == null) {
+            // A root node has no Parent.
+            if (xParent == null) {
                 throw new Exception("Attempt to delete Root node of XmlTreeView:"+Text);
             }
             xParent.DeleteChild(Index);
@@ -464,7 +456,7 @@ namespace XmlConfigControls
             // that can have siblings
             if (cnd.fSection && !fAsChild) {
                 // When pasting a section as a sibling, the node goes under this node's parent,
-                // right after this node.
+                // right before this node, in the tree and in the XML alike.
                 xParent = (XmlSectionTreeNode) Parent;
                 intParentIndex = Index;
             }

@@ -151,10 +151,11 @@ namespace XmlConfigControls
 
         /// <summary>
         /// A key press clears the stored mouse event, so later code cannot use a stale click
-        /// position; the base handler is not called.
+        /// position.
         /// </summary>
         protected override void OnKeyDown(KeyEventArgs e) {
             lastMouseEvent = null;
+            base.OnKeyDown(e);
         }
 
         /// <summary>

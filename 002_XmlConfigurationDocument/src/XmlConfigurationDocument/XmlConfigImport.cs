@@ -188,18 +188,17 @@ namespace XmlConfigurationDocument
 					if (strName != null)
 					{
 						// The new name comes from the Program key's path, not the section name.
-						// This expects a Program key whose value holds a '.'. Example: "\Program
-						// Files\Hhpstart.exe" gives "Hhpstart".
+						// Example: "\Program Files\Hhpstart.exe" gives "Hhpstart".
 						strName = XmlConfigNode.GetKeyValueRaw(XmlConfigNode.FindKeyByName(xProgSection, "Program"));
 
 						// truncate at last .exe extension
 						int start, len;
 
 						start = strName.LastIndexOf('\\');
-						// Cutting at the last '.' before the last '\' would give a negative
-						// length. So a path whose folder has a dot and whose file name has none
-						// makes Substring throw.
+						// A file name with no '.' of its own is kept whole.
 						len = strName.LastIndexOf('.');
+						if (len <= start)
+							len = strName.Length;
 						strName = strName.Substring(start + 1, len - start - 1);
 
 						// capitalize first letter
@@ -651,7 +650,7 @@ namespace XmlConfigurationDocument
 			// bug 89 - exm format is much more strict on keys and sections flags
 			XmlConfigNode.LockNode(xSection, XmlConfigNodeLockFlags.LOCKED_NAME | XmlConfigNodeLockFlags.LOCKED_KEYS);
 
-            xDoc.SetReservedAppRunKeys(@"\program files\power tools\rasman.exe", "/restart /exm %filename", false);
+            xDoc.SetReservedAppRunKeys(@"\program files\power tools\rfsettings.exe", "/restart /exm %filename", false);
 
 			return true;
 		}
@@ -1087,12 +1086,11 @@ namespace XmlConfigurationDocument
 							// GetNextString leaves txtLine as the part after '='.
 							txtKeyName = GetNextString(ref txtLine, "=");
 
-							// A commented value line adds nothing to the description when it
-							// parses as a key. It is only kept as text when no key name could be
-							// read.
-							if (de || txtKeyName == null)
+							// A commented value line that parses as a key becomes a disabled entry.
+							// It is only kept as text when no key name could be read.
+							if (txtKeyName == null)
 							{
-								if (de && txtKeyName == null)
+								if (de)
 									desc += txtLineOrig.Substring(1) + "\n";
 								continue;
 							}

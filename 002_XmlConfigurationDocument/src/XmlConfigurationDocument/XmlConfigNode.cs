@@ -535,7 +535,7 @@ namespace XmlConfigurationDocument
         }
         #endregion
         //============================================================
-        protected static XmlText FindFirstTextNode(XmlElement xKey)
+        protected static XmlCharacterData FindFirstTextNode(XmlElement xKey)
         {
             XmlNode node = xKey.FirstChild;
             while (node != null)
@@ -543,7 +543,7 @@ namespace XmlConfigurationDocument
                 // Stops at the first Text or CDATA child. Text that comes after other children is
                 // ignored.
                 if (node.NodeType == XmlNodeType.Text || node.NodeType == XmlNodeType.CDATA)
-                    return (XmlText)node;
+                    return (XmlCharacterData)node;
                 node = node.NextSibling;
             }
             return null;
@@ -603,7 +603,7 @@ namespace XmlConfigurationDocument
             if (!IsKeyNode(xKey))
                 throw new Exception("Attempt to retrieve Value from a non-Key node:" + GetNodeName(xKey));
             
-            XmlText textNode = FindFirstTextNode(xKey);
+            XmlCharacterData textNode = FindFirstTextNode(xKey);
             if(textNode != null)
                 return textNode.Value;
 			else
@@ -628,10 +628,10 @@ namespace XmlConfigurationDocument
                 foreach (String s in valueTable)
                 {
                     // Each list entry has the form "text=value" and the value is looked up after
-                    // the '='. pos > 0 means the text before '=' can't be empty. This is a
-                    // substring match, so the stored value "1" also matches the entry "A=10".
-                    int pos = s.IndexOf("=" + keyValue);
-                    if (pos > 0)
+                    // the '='. pos > 0 means the text before '=' can't be empty. The whole value
+                    // must match, so the stored value "1" does not match the entry "A=10".
+                    int pos = s.IndexOf('=');
+                    if (pos > 0 && s.Substring(pos + 1) == keyValue)
                     {
                         keyValue = s.Substring(0, pos);
                         break;  // We don't continue searching because we want to use the first value only
@@ -665,7 +665,7 @@ namespace XmlConfigurationDocument
                 }
             }
                 
-            XmlText textNode = FindFirstTextNode(xKey);
+            XmlCharacterData textNode = FindFirstTextNode(xKey);
 			if (textNode == null)
 			{
                 // A null or empty value never creates a text node, so clearing a key that has no
