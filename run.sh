@@ -3,4 +3,4 @@
 # The device client stand-in is put where the code looks for it (\honeywell\ maps to /honeywell/).
 here=$(cd "$(dirname "$0")" && pwd)
 mkdir -p /honeywell && cp "$here/stubs/EZConfigPPC.exe" /honeywell/EZConfigPPC.exe
-MONO_IOMAP=all exec mono "$here/001_EZConfigEditor/bin/Debug/net48/EZConfig_Editor.exe" "$@"
+MONO_IOMAP=all exec mono "$here/EZConfigEditor/bin/Debug/net48/EZConfig_Editor.exe" "$@"
