@@ -15,7 +15,7 @@ namespace XmlConfigurationDocument
         public const uint INFINITE = 0xFFFFFFFF;   // Infinite timeout
         public const int INVALID_HANDLE_VALUE = -1;   // Invalid Handle Value
 
-        [DllImport("coredll.Dll", SetLastError = true)]
+        [DllImport("coredll.dll", SetLastError = true)]
         static extern Int32 CreateProcess(
             String strImageName,
             String strCmdLine,
@@ -28,11 +28,11 @@ namespace XmlConfigurationDocument
             Byte[] bArray,
             ProcessInfo pi);
 
-        [DllImport("coredll.Dll", SetLastError = true)]
+        [DllImport("coredll.dll", SetLastError = true)]
         private static extern Int32 CloseHandle(Int32 hObject);
-        [DllImport("coredll.Dll", SetLastError = true)]
+        [DllImport("coredll.dll", SetLastError = true)]
         private static extern Int32 WaitForSingleObject(Int32 hObject, UInt32 timeout);
-        [DllImport("coredll.Dll", SetLastError = true)]
+        [DllImport("coredll.dll", SetLastError = true)]
         private static extern Int32 GetExitCodeProcess(Int32 hObject, ref UInt32 code);
 
         [StructLayout(LayoutKind.Sequential)]
