@@ -33,7 +33,7 @@ namespace EZConfig_Editor
 		public bool fINI = false;
 		public bool fAdmin = false;
 		internal bool fRemote = false;
-		public string saveVersion = "1.0.1";
+		public string saveVersion = XmlConfigDoc.EXMVERSION;
 
 		private FrmMain form;
 		private XmlSectionTreeView xTree;
@@ -68,7 +68,7 @@ namespace EZConfig_Editor
                 form.Text = ConfigFileName.Substring(ConfigFileName.LastIndexOf(@"\") + 1);
             else
                 form.Text = ConfigFileName + "  [Remote]";
-			form.Text += " - EZConfig Editor";
+			form.Text += " - " + FrmMain.APP_TITLE;
 		}
 
 		internal static string RemoveExtension(string filename)
@@ -180,7 +180,7 @@ namespace EZConfig_Editor
 					{
 						MessageBox.Show("The file " + filename + 
 							" doesn't have a valid XML format. Select the proper format in the Open Dialog", 
-							"EZConfig Editor", 
+							FrmMain.APP_TITLE, 
 							MessageBoxButtons.OK, MessageBoxIcon.Hand, MessageBoxDefaultButton.Button1);
 						break;
 					}
@@ -194,7 +194,7 @@ namespace EZConfig_Editor
 					catch (Exception e)
 					{
 						MessageBox.Show("Error loading EXM file: " + filename + ": " + e.Message, 
-							"EZConfig Editor", 
+							FrmMain.APP_TITLE, 
 							MessageBoxButtons.OK, MessageBoxIcon.Hand, MessageBoxDefaultButton.Button1);
 					}
 					break;
@@ -203,7 +203,7 @@ namespace EZConfig_Editor
 					{
 						MessageBox.Show("The file " + filename + 
 							" doesn't have a valid REG format. Select the proper format in the Open Dialog", 
-							"EZConfig Editor", 
+							FrmMain.APP_TITLE, 
 							MessageBoxButtons.OK, MessageBoxIcon.Hand, MessageBoxDefaultButton.Button1);
 						break;
 					}
@@ -219,7 +219,7 @@ namespace EZConfig_Editor
 					catch (Exception e)
 					{
 						MessageBox.Show("Error importing REG file: " + filename + ": " + e.Message, 
-							"EZConfig Editor", 
+							FrmMain.APP_TITLE, 
 							MessageBoxButtons.OK, MessageBoxIcon.Hand, MessageBoxDefaultButton.Button1);
 					}
 					break;
@@ -230,7 +230,7 @@ namespace EZConfig_Editor
 					{
 						MessageBox.Show("The file " + filename + 
 							" doesn't have a valid INI format. Select the proper format in the Open Dialog", 
-							"EZConfig Editor", 
+							FrmMain.APP_TITLE, 
 							MessageBoxButtons.OK, MessageBoxIcon.Hand, MessageBoxDefaultButton.Button1);
 						break;
 					}
@@ -245,7 +245,7 @@ namespace EZConfig_Editor
 					catch (Exception e)
 					{
 						MessageBox.Show("Error importing INI file: " + filename + ": " + e.Message, 
-							"EZConfig Editor", 
+							FrmMain.APP_TITLE, 
 							MessageBoxButtons.OK, MessageBoxIcon.Hand, MessageBoxDefaultButton.Button1);
 					}
 					break;
@@ -276,7 +276,7 @@ namespace EZConfig_Editor
 			catch (Exception e) 
 			{ 
 				MessageBox.Show("Failed creating new document: " + e.Message, 
-					"EZConfig Editor", 
+					FrmMain.APP_TITLE, 
 					MessageBoxButtons.OK, MessageBoxIcon.Hand, MessageBoxDefaultButton.Button1);
 				return false;
 			}
@@ -294,7 +294,7 @@ namespace EZConfig_Editor
 				DialogResult result =
 					MessageBox.Show("Save changes to " + 
                     ConfigFileName.Substring(ConfigFileName.LastIndexOf(@"\")+1) + "?", 
-						"EZConfig Editor", 
+						FrmMain.APP_TITLE, 
 						MessageBoxButtons.YesNoCancel, MessageBoxIcon.Question, MessageBoxDefaultButton.Button1);
 				if (result == DialogResult.Cancel)
 					return false;
@@ -323,7 +323,7 @@ namespace EZConfig_Editor
 					MessageBox.Show("Changes have been made to " + 
                     ConfigFileName.Substring(ConfigFileName.LastIndexOf(@"\")+1) + 
 					". Would you like to launch the associated application?", 
-						"EZConfig Editor", 
+						FrmMain.APP_TITLE, 
 						MessageBoxButtons.YesNo, MessageBoxIcon.Question, MessageBoxDefaultButton.Button1);
 				if (result == DialogResult.Yes)
 				{
@@ -351,7 +351,7 @@ namespace EZConfig_Editor
 			if (saveVersion == ("1.0.0"))
 			{
 				if (DialogResult.OK != MessageBox.Show("Saving as version 1.0.0 may cause some features to be removed. Are you sure?", 
-					"EZConfig Editor", 
+					FrmMain.APP_TITLE, 
 					MessageBoxButtons.OKCancel, MessageBoxIcon.Question, MessageBoxDefaultButton.Button1))
 						return false;
 
@@ -384,7 +384,7 @@ namespace EZConfig_Editor
 			if (saveFileDialog.ShowDialog() != DialogResult.OK)
 				return false;
 			// Save As always writes the current version and turns the document into a local file.
-			saveVersion = "1.0.1";
+			saveVersion = XmlConfigDoc.EXMVERSION;
 			fRemote = false;
 			// A new document's root node is renamed from the chosen file name before saving. For
 			// example, saving as "\Temp\Scanner.exm" builds the root name from that file name via
@@ -507,7 +507,7 @@ namespace EZConfig_Editor
 			if (!XmlConfigNode.IsNodeEnabled(node))
 			{
 				MessageBox.Show("Section is disabled. Please enable first", 
-					"EZConfig Editor", 
+					FrmMain.APP_TITLE, 
 					MessageBoxButtons.OK, MessageBoxIcon.Hand, MessageBoxDefaultButton.Button1);
 				return;
 			}
@@ -1180,7 +1180,7 @@ namespace EZConfig_Editor
 
 				if (DialogResult.Cancel ==
 						MessageBox.Show(prompt, 
-							"EZConfig Editor", MessageBoxButtons.
+							FrmMain.APP_TITLE, MessageBoxButtons.
 							OKCancel, MessageBoxIcon.Exclamation, MessageBoxDefaultButton.Button2))
 					return;
 
@@ -1201,7 +1201,7 @@ namespace EZConfig_Editor
 				if (DialogResult.Cancel ==
 						MessageBox.Show("Are you sure you want to delete the " + 
 							XmlConfigNode.GetNodeName(node) + " section and all its contents?", 
-							"EZConfig Editor", MessageBoxButtons.
+							FrmMain.APP_TITLE, MessageBoxButtons.
 							OKCancel, MessageBoxIcon.Exclamation, MessageBoxDefaultButton.Button2))
 					return;
 				XmlSectionTreeNode nodeTree = (XmlSectionTreeNode)xTree.SelectedNode;

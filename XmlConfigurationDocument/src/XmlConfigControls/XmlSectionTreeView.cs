@@ -71,7 +71,7 @@ namespace XmlConfigControls
                 if (DialogResult.OK != MessageBox.Show("This file was created with an older tool.  Do you want upgrade it to version 1.0.1?  If you proceed, you must ensure that the EZConfig Clients in your devices are upgraded as well, otherwise they won't understand the new format.", "File Version", MessageBoxButtons.OKCancel, MessageBoxIcon.Question, MessageBoxDefaultButton.Button2)) {
                     throw new Exception("Old file version - User cancelled");
                 }
-            } else if (xmlDoc.Version != "1.0.1") {
+            } else if (xmlDoc.Version != XmlConfigDoc.EXMVERSION) {
                 throw new Exception("This file was created with a more recent version of this application. Please upgrade to the latest version.");
             }
             xcd = xmlDoc;

@@ -78,7 +78,7 @@ namespace XmlConfigurationDocument
 		{
 			get
 			{
-				return GetReservedKey("RegistryData") == "1";
+				return GetReservedKey(XmlConfigReservedStrings.REGISTRYKEY) == "1";
 			}
 		}
 
@@ -86,7 +86,7 @@ namespace XmlConfigurationDocument
 		{
 			get
 			{
-				string appName = GetReservedKey("RunAppName");
+				string appName = GetReservedKey(XmlConfigReservedStrings.APPRUNKEY);
 				return appName != null && appName != "";
 			}
 		}
@@ -103,7 +103,7 @@ namespace XmlConfigurationDocument
 			{
 				// A missing key means the 1.0 schema, so a document without a reserved node also
 				// reads as "1.0.0".
-				string version = GetReservedKey("EXMVersion");
+				string version = GetReservedKey(XmlConfigReservedStrings.VERSIONKEY);
 				if (version == null)
 					return "1.0.0";
 				else
@@ -119,13 +119,13 @@ namespace XmlConfigurationDocument
 				// default.
 				if (value == "1.0.0")
 				{
-					SetReservedKey("EditorVersion", value);
-					RemoveReservedKey("EXMVersion");
+					SetReservedKey(XmlConfigReservedStrings.EDITORVERSIONKEY, value);
+					RemoveReservedKey(XmlConfigReservedStrings.VERSIONKEY);
 				}
 				else
 				{
-					SetReservedKey("EXMVersion", value);
-					RemoveReservedKey("EditorVersion");
+					SetReservedKey(XmlConfigReservedStrings.VERSIONKEY, value);
+					RemoveReservedKey(XmlConfigReservedStrings.EDITORVERSIONKEY);
 				}
 			}
 		}
@@ -151,13 +151,13 @@ namespace XmlConfigurationDocument
 			this.doc = new XmlDocument();
 
 			// create the main configdoc element and its "name"
-			System.Xml.XmlElement rootElement = doc.CreateElement("ConfigDoc");
-			rootElement.SetAttribute("name", rootName);
+			System.Xml.XmlElement rootElement = doc.CreateElement(XmlConfigNodeTypes.ROOT);
+			rootElement.SetAttribute(XmlConfigAttrib.NAME, rootName);
 			doc.AppendChild(rootElement);
 
 			// We'll always add the "EZConfigBC" section.
 			XmlElement reservedSection = AddReservedNode();
-			XmlConfigNode.AddChildSection(reservedSection, null, "EZConfigBC", "");
+			XmlConfigNode.AddChildSection(reservedSection, null, XmlConfigReservedStrings.EZCONFIGSECTION, "");
 
             // The registry section and run keys need the reserved node, so they must come after
             // AddReservedNode.
@@ -186,11 +186,11 @@ namespace XmlConfigurationDocument
                 while (i < xNode.Attributes.Count)
                 {
                     if (
-                        xNode.Attributes[i].Name != "name" &&
-                        xNode.Attributes[i].Name != "flags" &&
-                        xNode.Attributes[i].Name != "type" &&
-                        xNode.Attributes[i].Name != "id" &&
-                        xNode.Attributes[i].Name != "gr"
+                        xNode.Attributes[i].Name != XmlConfigAttrib.NAME &&
+                        xNode.Attributes[i].Name != XmlConfigAttrib.FLAGS &&
+                        xNode.Attributes[i].Name != XmlConfigAttrib.TYPE &&
+                        xNode.Attributes[i].Name != XmlConfigAttrib.ID &&
+                        xNode.Attributes[i].Name != XmlConfigAttrib.GROUP
                         )
                         xNode.Attributes.RemoveAt(i);
                     else
@@ -291,16 +291,16 @@ namespace XmlConfigurationDocument
 			XmlElement node = GetReservedNode();
             if (node == null)
             {
-                node = doc.CreateElement("LANLETIXReserved");
+                node = doc.CreateElement(XmlConfigNodeTypes.RESERVED);
                 doc.DocumentElement.AppendChild(node);
-                SetReservedKey("EXMVersion", XmlConfigDoc.EXMVERSION);
+                SetReservedKey(XmlConfigReservedStrings.VERSIONKEY, XmlConfigDoc.EXMVERSION);
             }
             return node;
 		}
 
 		private XmlElement GetReservedNode()
 		{
-			return (XmlElement)XmlConfigNode.FindNodeByTypeAndName(this.doc.DocumentElement, "LANLETIXReserved", null);
+			return (XmlElement)XmlConfigNode.FindNodeByTypeAndName(this.doc.DocumentElement, XmlConfigNodeTypes.RESERVED, null);
 		}
 
 		/// <summary>
@@ -364,12 +364,12 @@ namespace XmlConfigurationDocument
         public XmlElement AppendRegistrySection()
         {
             // don't reappend
-            if (GetReservedKey("RegistryData") != null)
+            if (GetReservedKey(XmlConfigReservedStrings.REGISTRYKEY) != null)
                 return null;
 
             // This is a GLOBAL reserved key, and it indicates to the
             // EZConfig client that EVERYTHING BELOW is registry data
-            this.SetReservedKey("RegistryData", "1");
+            this.SetReservedKey(XmlConfigReservedStrings.REGISTRYKEY, "1");
             // The root is flagged as the registry top and each hive section as a registry HKEY
             // entry.
             XmlConfigNode.SetNodeRegEntry(Root, XmlConfigNodeRegFlags.REGENTRYTOP);
@@ -378,21 +378,21 @@ namespace XmlConfigurationDocument
             XmlElement node = XmlConfigNode.AddChildSection(
                 Root,
                 null,
-                "HKEY_CLASSES_ROOT",
+                XmlConfigRegStrings.HKCRSECTIONNAME,
                 "Registry Key: HKCR");
             XmlConfigNode.SetNodeRegEntry(node, XmlConfigNodeRegFlags.REGENTRYHKEY);
 
             node = XmlConfigNode.AddChildSection(
                 Root,
                 null,
-                "HKEY_CURRENT_USER",
+                XmlConfigRegStrings.HKCUSECTIONNAME,
                 "Registry Key: HKCU");
             XmlConfigNode.SetNodeRegEntry(node, XmlConfigNodeRegFlags.REGENTRYHKEY);
 
             node = XmlConfigNode.AddChildSection(
                 Root,
                 null,
-                "HKEY_LOCAL_MACHINE",
+                XmlConfigRegStrings.HKLMSECTIONNAME,
                 "Registry Key: HKLM");
             XmlConfigNode.SetNodeRegEntry(node, XmlConfigNodeRegFlags.REGENTRYHKEY);
 
@@ -406,44 +406,44 @@ namespace XmlConfigurationDocument
             if (appPath == "")
                 throw new Exception("Associated application can't be empty");
 
-            SetReservedKey("RunAppName", appPath);
+            SetReservedKey(XmlConfigReservedStrings.APPRUNKEY, appPath);
             if (appArgs != "")
-                SetReservedKey("RunAppArgs", appArgs);
+                SetReservedKey(XmlConfigReservedStrings.APPRUNARGSKEY, appArgs);
             else
-                RemoveReservedKey("RunAppArgs");
+                RemoveReservedKey(XmlConfigReservedStrings.APPRUNARGSKEY);
 
             if (fWait)
-                SetReservedKey("RunAppWait", "1");
+                SetReservedKey(XmlConfigReservedStrings.APPRUNWAITKEY, "1");
             else
-                RemoveReservedKey("RunAppWait");
+                RemoveReservedKey(XmlConfigReservedStrings.APPRUNWAITKEY);
         }
         public void SetReservedAppRunArgsKey(string appArgs)
         {
             if (appArgs != "")
-                SetReservedKey("RunAppArgs", appArgs);
+                SetReservedKey(XmlConfigReservedStrings.APPRUNARGSKEY, appArgs);
             else
-                RemoveReservedKey("RunAppArgs");
+                RemoveReservedKey(XmlConfigReservedStrings.APPRUNARGSKEY);
         }
         public string GetReservedAppRun()
         {
-            string r = GetReservedKey("RunAppName");
+            string r = GetReservedKey(XmlConfigReservedStrings.APPRUNKEY);
             return r != null ? r : "";
         }
         public string GetReservedAppRunArgs()
         {
-            string r = GetReservedKey("RunAppArgs");
+            string r = GetReservedKey(XmlConfigReservedStrings.APPRUNARGSKEY);
             return r != null ? r : "";
         }
         public bool GetReservedAppRunWait()
         {
-            string r = GetReservedKey("RunAppWait");
+            string r = GetReservedKey(XmlConfigReservedStrings.APPRUNWAITKEY);
             return r == "1";
         }
         public void RemoveReservedAppRunKeys()
         {
-            RemoveReservedKey("RunAppName");
-            RemoveReservedKey("RunAppArgs");
-            RemoveReservedKey("RunAppWait");
+            RemoveReservedKey(XmlConfigReservedStrings.APPRUNKEY);
+            RemoveReservedKey(XmlConfigReservedStrings.APPRUNARGSKEY);
+            RemoveReservedKey(XmlConfigReservedStrings.APPRUNWAITKEY);
         }
         public uint ExecuteAssociatedApp(string docName)
         {
@@ -480,7 +480,7 @@ namespace XmlConfigurationDocument
             XmlElement returnNode = null;
             XmlElement reservedNode = GetReservedNode();
             if (reservedNode != null)
-                returnNode = XmlConfigNode.FindSectionByName(reservedNode, "EZConfigBC");
+                returnNode = XmlConfigNode.FindSectionByName(reservedNode, XmlConfigReservedStrings.EZCONFIGSECTION);
             return returnNode;
         }
         public void RemoveReservedEZConfigSection()
@@ -503,7 +503,7 @@ namespace XmlConfigurationDocument
                 if (reserved == null)
                     throw new Exception("Reserved Node doesn't exist; can't add EZConfig subkey");
 
-                node = XmlConfigNode.AddChildSection(reserved, null, "EZConfigBC", "");
+                node = XmlConfigNode.AddChildSection(reserved, null, XmlConfigReservedStrings.EZCONFIGSECTION, "");
                 if (node == null)
                     throw new Exception("Can't add EZConfig Section to XML file format");
             }

@@ -998,14 +998,14 @@ namespace XmlConfigurationDocument
 								// and short forms such as HKLM are skipped.
 								switch (chunks[0])
 								{
-									case "HKEY_CLASSES_ROOT":
-										root = "HKEY_CLASSES_ROOT";
+									case XmlConfigRegStrings.HKCRSECTIONNAME:
+										root = XmlConfigRegStrings.HKCRSECTIONNAME;
 										break;
-									case "HKEY_CURRENT_USER":
-										root = "HKEY_CURRENT_USER";
+									case XmlConfigRegStrings.HKCUSECTIONNAME:
+										root = XmlConfigRegStrings.HKCUSECTIONNAME;
 										break;
-									case "HKEY_LOCAL_MACHINE":
-										root = "HKEY_LOCAL_MACHINE";
+									case XmlConfigRegStrings.HKLMSECTIONNAME:
+										root = XmlConfigRegStrings.HKLMSECTIONNAME;
 										break;
 									default:
 										root = "";

@@ -23,25 +23,25 @@ namespace XmlConfigurationDocument
 		{
 			if(xNode.NodeType != XmlNodeType.Element)
 				return false;
-			return (xNode.Name == "Section");
+			return (xNode.Name == XmlConfigNodeTypes.SECTION);
 		}
 		public static bool IsKeyNode(XmlNode xNode)
 		{
 			if(xNode.NodeType != XmlNodeType.Element)
 				return false;
-			return (xNode.Name == "Key");
+			return (xNode.Name == XmlConfigNodeTypes.KEY);
 		}
 		public static bool IsRootNode(XmlNode xNode)
 		{
 			if(xNode.NodeType != XmlNodeType.Element)
 				return false;
-			return (xNode.Name == "ConfigDoc");
+			return (xNode.Name == XmlConfigNodeTypes.ROOT);
 		}
 		public static bool IsReservedNode(XmlNode xNode)
 		{
 			if(xNode.NodeType != XmlNodeType.Element)
 				return false;
-			return (xNode.Name == "LANLETIXReserved");
+			return (xNode.Name == XmlConfigNodeTypes.RESERVED);
 		}
         //------------------------------------------------------------
 		public static string GetNodeAttribute(XmlElement xNode, String attribName )
@@ -101,51 +101,51 @@ namespace XmlConfigurationDocument
         #region Support Attributes
         public static String GetNodeName(XmlElement xNode)
         {
-            return GetNodeAttribute(xNode, "name");
+            return GetNodeAttribute(xNode, XmlConfigAttrib.NAME);
         }
         //------------------------------------------------------------
         public static bool SetNodeName(XmlElement xNode, String newName)
         {
-            return SetNodeAttribute(xNode, "name", newName);
+            return SetNodeAttribute(xNode, XmlConfigAttrib.NAME, newName);
         }
         //------------------------------------------------------------
         public static String GetNodeDescription(XmlElement xNode)
         {
-            return GetNodeAttribute(xNode, "desc");
+            return GetNodeAttribute(xNode, XmlConfigAttrib.DESC);
         }
         //------------------------------------------------------------
         public static bool SetNodeDescription(XmlElement xNode, String newDescription)
         {
-            return SetNodeAttribute(xNode, "desc", newDescription);
+            return SetNodeAttribute(xNode, XmlConfigAttrib.DESC, newDescription);
         }
         //------------------------------------------------------------
         public static String GetNodeMin(XmlElement xNode)
         {
-            String attrVal = GetNodeAttribute(xNode, "min");
+            String attrVal = GetNodeAttribute(xNode, XmlConfigAttrib.MIN);
             return attrVal.Trim();
         }
         //------------------------------------------------------------
         public static bool SetNodeMin(XmlElement xNode, String newMin)
         {
-            return SetNodeAttribute(xNode, "min", newMin);
+            return SetNodeAttribute(xNode, XmlConfigAttrib.MIN, newMin);
         }
         //------------------------------------------------------------
         public static String GetNodeMax(XmlElement xNode)
         {
-            String attrVal = GetNodeAttribute(xNode, "max");
+            String attrVal = GetNodeAttribute(xNode, XmlConfigAttrib.MAX);
             return attrVal.Trim();
         }
         //------------------------------------------------------------
         public static bool SetNodeMax(XmlElement xNode, String newMax)
         {
-            return SetNodeAttribute(xNode, "max", newMax);
+            return SetNodeAttribute(xNode, XmlConfigAttrib.MAX, newMax);
         }
         #endregion
         //------------------------------------------------------------
         #region Node Flags Functions
         internal static XmlConfigNodeFlags GetNodeFlags(XmlElement xNode)
         {
-			String flags = GetNodeAttribute(xNode, "flags");
+			String flags = GetNodeAttribute(xNode, XmlConfigAttrib.FLAGS);
             if (flags == "")
                 return XmlConfigNodeFlags.NONE;
 			// The flags attribute holds the decimal int value of the enum. Text that isn't a
@@ -160,12 +160,12 @@ namespace XmlConfigurationDocument
             // changed.
             if (xFlags == XmlConfigNodeFlags.NONE)
             {
-                RemoveNodeAttribute(xNode, "flags");
+                RemoveNodeAttribute(xNode, XmlConfigAttrib.FLAGS);
                 return true;
             }
             else
             {
-                SetNodeAttribute(xNode, "flags", ((int)xFlags).ToString());
+                SetNodeAttribute(xNode, XmlConfigAttrib.FLAGS, ((int)xFlags).ToString());
                 return true;
             }
         }
@@ -174,27 +174,27 @@ namespace XmlConfigurationDocument
         #region Node ID, Group, List
         public static String GetNodeID(XmlElement xNode)
         {
-            return GetNodeAttribute(xNode, "id");
+            return GetNodeAttribute(xNode, XmlConfigAttrib.ID);
         }
         //------------------------------------------------------------
         public static bool SetNodeID(XmlElement xNode, String newID)
         {
-            return SetNodeAttribute(xNode, "id", newID);
+            return SetNodeAttribute(xNode, XmlConfigAttrib.ID, newID);
         }
         //------------------------------------------------------------
         public static String GetNodeGroup(XmlElement xNode)
         {
-            return GetNodeAttribute(xNode, "gr");
+            return GetNodeAttribute(xNode, XmlConfigAttrib.GROUP);
         }
         //------------------------------------------------------------
         public static bool SetNodeGroup(XmlElement xNode, String newGroup)
         {
-            return SetNodeAttribute(xNode, "gr", newGroup);
+            return SetNodeAttribute(xNode, XmlConfigAttrib.GROUP, newGroup);
         }
         //------------------------------------------------------------
         public static String[] GetNodeList(XmlElement xNode)
         {
-            String list = GetNodeAttribute(xNode, "list");
+            String list = GetNodeAttribute(xNode, XmlConfigAttrib.LIST);
             // Empty or blank entries are dropped and the rest are trimmed. For example, " a,,b ,"
             // gives ["a","b"], and a missing attribute gives an empty array.
             String[] temp = list.Split(',');
@@ -218,7 +218,7 @@ namespace XmlConfigurationDocument
             String[] temp = GetNodeList(xNode);
             if (list.GetLength(0) == 0)
             {
-                return RemoveNodeAttribute(xNode, "list");
+                return RemoveNodeAttribute(xNode, XmlConfigAttrib.LIST);
             }
             else
             {
@@ -230,7 +230,7 @@ namespace XmlConfigurationDocument
                     if(list[i].Trim() != "")
                         newList += "," + list[i].Trim();
                 }
-                return SetNodeAttribute(xNode, "list", newList);
+                return SetNodeAttribute(xNode, XmlConfigAttrib.LIST, newList);
             }
         }
         #endregion
@@ -571,19 +571,19 @@ namespace XmlConfigurationDocument
         //------------------------------------------------------------
         public static XmlElement FindSectionByName(XmlElement xmlRefSection, String name)
         {
-            return (XmlElement)FindNodeByTypeAndName(xmlRefSection, "Section", name);
+            return (XmlElement)FindNodeByTypeAndName(xmlRefSection, XmlConfigNodeTypes.SECTION, name);
         }
         //------------------------------------------------------------
         public static XmlElement FindKeyByName(XmlElement xmlRefSection, String name)
         {
-            return (XmlElement)FindNodeByTypeAndName(xmlRefSection, "Key", name);
+            return (XmlElement)FindNodeByTypeAndName(xmlRefSection, XmlConfigNodeTypes.KEY, name);
         }
         //------------------------------------------------------------
 		public static XmlConfigRegValueTypes GetKeyRegType(XmlElement xKey)
 		{
             if (!IsKeyNode(xKey))
                 throw new Exception("Attempt to retrieve type attribute from a non-Key node:" + GetNodeName(xKey));
-            String keyType = GetNodeAttribute(xKey, "type");      
+            String keyType = GetNodeAttribute(xKey, XmlConfigAttrib.TYPE);      
             if(keyType == "")
 				return XmlConfigRegValueTypes.REG_NONE;
             // The type attribute holds the int value of XmlConfigRegValueTypes. A missing
@@ -595,7 +595,7 @@ namespace XmlConfigurationDocument
         {
             if (!IsKeyNode(xKey))
                 throw new Exception("Attempt to set type attribute to a non-Key node:" + GetNodeName(xKey));
-            return SetNodeAttribute(xKey, "type", ((int)type).ToString());
+            return SetNodeAttribute(xKey, XmlConfigAttrib.TYPE, ((int)type).ToString());
         }
         //------------------------------------------------------------
 		public static String GetKeyValueRaw(XmlElement xKey)
@@ -692,10 +692,10 @@ namespace XmlConfigurationDocument
             if (!IsSectionNode(xParentSection) && !IsRootNode(xParentSection) && !IsReservedNode(xParentSection))
                 throw new Exception("Attempt to add a Key to a non-Section node:" + GetNodeName(xParentSection));
             
-            XmlElement xNewKey = xParentSection.OwnerDocument.CreateElement("Key");
-            SetNodeAttribute(xNewKey, "name", KeyName);
+            XmlElement xNewKey = xParentSection.OwnerDocument.CreateElement(XmlConfigNodeTypes.KEY);
+            SetNodeAttribute(xNewKey, XmlConfigAttrib.NAME, KeyName);
             if (KeyDesc != null && KeyDesc != "")
-                SetNodeAttribute(xNewKey, "desc", KeyDesc);
+                SetNodeAttribute(xNewKey, XmlConfigAttrib.DESC, KeyDesc);
             
             // The text node is created even when KeyValue is empty, unlike in SetKeyValue.
             XmlText textNode = xParentSection.OwnerDocument.CreateTextNode(KeyValue);
@@ -844,10 +844,10 @@ namespace XmlConfigurationDocument
 			if(!IsSectionNode(xParentSection) && !IsRootNode(xParentSection) && !IsReservedNode(xParentSection))
                 throw new Exception("Attempt to add a child section to a non-Section node:" + GetNodeName(xParentSection));
 			
-            XmlElement xNewSect = xParentSection.OwnerDocument.CreateElement("Section");
-            SetNodeAttribute(xNewSect, "name", sectionName);
+            XmlElement xNewSect = xParentSection.OwnerDocument.CreateElement(XmlConfigNodeTypes.SECTION);
+            SetNodeAttribute(xNewSect, XmlConfigAttrib.NAME, sectionName);
             if (sectionDesc != null && sectionDesc != "")
-                SetNodeAttribute(xNewSect, "desc", sectionDesc);
+                SetNodeAttribute(xNewSect, XmlConfigAttrib.DESC, sectionDesc);
             return MoveNode(xParentSection, xRefSection, xNewSect);
         }
         //------------------------------------------------------------
