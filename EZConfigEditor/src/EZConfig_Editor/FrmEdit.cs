@@ -84,7 +84,7 @@ namespace EZConfig_Editor
                 // The order matters: SetMin and SetMax hide the text box for a range, then a
                 // non-empty list switches to the combo and hides the range control, so a list wins
                 // over a range.
-                SetvaluesList(XmlConfigurationDocument.XmlConfigNode.GetNodeList(xNode));
+                SetValuesList(XmlConfigurationDocument.XmlConfigNode.GetNodeList(xNode));
 
                 if (!fAdmin && !XmlConfigurationDocument.XmlConfigNode.IsNodeRenamable(xNode))
                 {
@@ -426,7 +426,7 @@ namespace EZConfig_Editor
             }
         }
 
-        private void SetvaluesList(string[] list)
+        private void SetValuesList(string[] list)
         {
             // An empty list keeps whatever value control was chosen before.
             if (list.GetLength(0) == 0)

@@ -685,7 +685,7 @@ namespace EZConfig_Editor
         }
 
         private void viewMenu_Popup(object sender, EventArgs e)
-        { uiCommon.vieweMenu_Popup(sender, e); }
+        { uiCommon.viewMenu_Popup(sender, e); }
 
         private void showLocksMenuItem_Click(object sender, EventArgs e)
         { uiCommon.showLocksMenuItem_Click(sender, e); }

@@ -959,27 +959,27 @@ namespace EZConfig_Editor
 				bool fHasSelectedItems = xList.SelectedIndices.Count != 0;
 				if (fHasSelectedItems)
 				{
-					XmlElement fileNode = (XmlElement)((ListViewItemEx)
+					XmlElement keyNode = (XmlElement)((ListViewItemEx)
 						xList.Items[xList.SelectedIndices[0]]).Tag;
 					SetAllMenuItemsEnable(editMenu, true);
 					copyMenuItemA.Enabled = xList.CanCopyToClipboard();
 					cutMenuItemA.Enabled = xList.CanCutToClipboard();
 					pasteMenuItemA.Enabled = xList.CanPasteFromClipboard();
-					if (!XmlConfigNode.IsNodeEnabled(fileNode))
+					if (!XmlConfigNode.IsNodeEnabled(keyNode))
 					{
 						disableMenuItemA.Enabled = false;
 					}
 					// Enable and Disable are mutually exclusive. Disable stays enabled only while
 					// the key is enabled, and Enable mirrors it.
 					enableMenuItemA.Enabled = !disableMenuItemA.Enabled;
-					if (XmlConfigNode.IsNodeEncrypted(fileNode))
+					if (XmlConfigNode.IsNodeEncrypted(keyNode))
 						encryptMenuItemA.Text = "Decrypt";
-					if (XmlConfigNode.IsNodeReadOnly(fileNode))
+					if (XmlConfigNode.IsNodeReadOnly(keyNode))
 					{
 						readOnlyMenuItemA.Text = "Remove Read Only";
 						encryptMenuItemA.Enabled = false;
 					}
-					if (XmlConfigNode.IsNodeLocked_Name(fileNode))
+					if (XmlConfigNode.IsNodeLocked_Name(keyNode))
 						lockNameMenuItemA.Text = "Un" + lockNameMenuItemA.Text;
 				}
 				else
@@ -1527,7 +1527,7 @@ namespace EZConfig_Editor
 		{
 		}
 
-		internal void vieweMenu_Popup(object sender, System.EventArgs e)
+		internal void viewMenu_Popup(object sender, System.EventArgs e)
 		{
 			bool fEnabled = xTree.XCD != null;
 			form.showLocksMenuItem.Enabled = fEnabled;

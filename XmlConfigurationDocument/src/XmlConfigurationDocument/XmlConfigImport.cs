@@ -123,7 +123,7 @@ namespace XmlConfigurationDocument
 		/// false only when no such section exists, and true when converted or when the user
 		/// declined.
 		/// </summary>
-		static private bool ConvertAuroRun(XmlConfigDoc xDoc, bool fBatch)
+		static private bool ConvertAutoRun(XmlConfigDoc xDoc, bool fBatch)
 		{
 			bool fIsAutorun = false;
 
@@ -283,12 +283,12 @@ namespace XmlConfigurationDocument
 			XmlConfigNode.SetNodeDescription(xDoc.Root, XmlConfigNode.GetNodeDescription(xDoc.Root) + " [Automatically converted from AutoRun INI file]");
 
 			// bug 106 - interrant bug
-            XmlElement xUgly = XmlConfigNode.FindSectionByName(xDoc.Root, "Settings");
-			if (xUgly != null)
+            XmlElement xSettings = XmlConfigNode.FindSectionByName(xDoc.Root, "Settings");
+			if (xSettings != null)
 			{
-                XmlConfigNode.LockNode(xUgly, XmlConfigNodeLockFlags.LOCKED_NAME | XmlConfigNodeLockFlags.LOCKED_KEYS);
+                XmlConfigNode.LockNode(xSettings, XmlConfigNodeLockFlags.LOCKED_NAME | XmlConfigNodeLockFlags.LOCKED_KEYS);
 
-				XmlElement xKey = XmlConfigNode.FindKeyByName(xUgly, "Version");
+				XmlElement xKey = XmlConfigNode.FindKeyByName(xSettings, "Version");
 				if (xKey != null)
                     XmlConfigNode.SetNodeReadOnly(xKey);
 			}
@@ -488,9 +488,9 @@ namespace XmlConfigurationDocument
 							// bug 173 - interrant bug
 							if (strName.ToLower() == "settings")
 							{
-                                XmlElement xUgly = XmlConfigNode.FindKeyByName(xNode as XmlElement, "Version");
-								if (xUgly != null)
-									XmlConfigNode.SetNodeReadOnly(xUgly);
+                                XmlElement xVersion = XmlConfigNode.FindKeyByName(xNode as XmlElement, "Version");
+								if (xVersion != null)
+									XmlConfigNode.SetNodeReadOnly(xVersion);
 							}
 
 							// bug 174 - EnabledSymbologies not supported on CE
@@ -880,7 +880,7 @@ namespace XmlConfigurationDocument
 			// Order matters: detection is by signature sections or keys, and RasMan, RFSettings
 			// and ImageDemo all look for a "Settings" section. The first match wins, and a 'No'
 			// answer also stops the chain, because it returns true.
-			bool fConverted = ConvertAuroRun(xDoc, fBatch);
+			bool fConverted = ConvertAutoRun(xDoc, fBatch);
 
 			if (!fConverted)
 				fConverted = ConvertEZMenu(xDoc, fBatch);
@@ -1199,12 +1199,12 @@ namespace XmlConfigurationDocument
 			bool instring = false;
 			// A null terminator means the token runs to end of line; term then becomes '\0', which
 			// is never found in lines that passed the binary-data check.
-			bool werequotes = (terminator != null);
+			bool hasTerminator = (terminator != null);
 			string result = "";
 
 			text = text.Trim();
 
-			if (werequotes)
+			if (hasTerminator)
 				term = terminator[0];
 			else
 				term = '\0';
@@ -1281,7 +1281,7 @@ namespace XmlConfigurationDocument
 			// With a terminator, the loop must have stopped on it. If the last character read was
 			// anything else, no terminator was found. Example: "Name" with terminator '=' ends on
 			// '"' and returns null.
-			if ((instring || (c != term && werequotes != false)))
+			if ((instring || (c != term && hasTerminator != false)))
 				return null;
 
 			// i is either the position of the terminator or end of line
