@@ -675,12 +675,12 @@ namespace EZConfig_Editor
         {
             int junk = 0;
             // The return value and the bytes-returned count in junk are both ignored.
-            LANLETIX.PDTDevice.IOCTLDefs.KernelIoControl(0x0101003Cu, (string)null, 0, (char[])null, 0, ref junk);
+            LANLETIX.PDTDevice.IOCTLDefs.KernelIoControl(0x0101003Cu, null, 0, null, 0, ref junk);
         }
         public static void ColdReset()
         {
             int junk = 0;
-            if (LANLETIX.PDTDevice.IOCTLDefs.KernelIoControl(0x010125CCu, (string)null, 0, (char[])null, 0, ref junk) == false)
+            if (LANLETIX.PDTDevice.IOCTLDefs.KernelIoControl(0x010125CCu, null, 0, null, 0, ref junk) == false)
             { SetCleanRebootFlag(); WarmReset(); }
         }
 

@@ -959,8 +959,7 @@ namespace EZConfig_Editor
 				bool fHasSelectedItems = xList.SelectedIndices.Count != 0;
 				if (fHasSelectedItems)
 				{
-					XmlElement keyNode = (XmlElement)((ListViewItemEx)
-						xList.Items[xList.SelectedIndices[0]]).Tag;
+					XmlElement keyNode = (XmlElement)xList.Items[xList.SelectedIndices[0]].Tag;
 					SetAllMenuItemsEnable(editMenu, true);
 					copyMenuItemA.Enabled = xList.CanCopyToClipboard();
 					cutMenuItemA.Enabled = xList.CanCutToClipboard();
@@ -1381,9 +1380,7 @@ namespace EZConfig_Editor
 
 		internal void mergeReplaceMenuItem_Click(object sender, System.EventArgs e)
 		{
-			// The literal 0 is cast to XmlConfigNodeMergeModes. Which mode it selects depends on
-			// that enum's values.
-			_mergeMenuItem_Click(sender, e, 0);
+			_mergeMenuItem_Click(sender, e, XmlConfigNodeMergeModes.REPLACE);
 		}
 
 		internal void mergeInclusiveMenuItem_Click(object sender, System.EventArgs e)

@@ -73,21 +73,9 @@ namespace XmlConfigControls
             combo.DisplayMember = "DisplayText";
             combo.ValueMember = "Value";
 
-            {
-                Int32 maxtext = 0;
-                // Now find the longest display text
-                for (int i = 0; i < combo.Items.Count; i++)
-                {
-                    ComboItem item = (ComboItem)combo.Items[i];
-                    if (maxtext < item.DisplayText.Length)
-                    {
-                        maxtext = item.DisplayText.Length;
-                    }
-                }
-                // Text is set after binding, so the entry whose display text matches defValue
-                // becomes selected. The longest-text count above is computed but not used.
-                combo.Text = defValue;
-            }
+            // Text is set after binding, so the entry whose display text matches defValue
+            // becomes selected.
+            combo.Text = defValue;
         }
 
 

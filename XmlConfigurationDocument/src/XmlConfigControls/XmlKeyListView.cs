@@ -217,7 +217,7 @@ namespace XmlConfigControls
                 }
                 // Assumes every item's Tag holds the key element. AddItem sets it that way for
                 // each item it creates.
-                return (XmlElement)((ListViewItemEx)Items[SelectedIndices[0]]).Tag;
+                return (XmlElement)Items[SelectedIndices[0]].Tag;
             }
         }
 
@@ -241,7 +241,7 @@ namespace XmlConfigControls
             }
             set
             {
-                showValue = value; ;
+                showValue = value;
             }
         }
 
@@ -301,7 +301,7 @@ namespace XmlConfigControls
             }
             set
             {
-                showGroup = value; ;
+                showGroup = value;
             }
         }
 
@@ -494,7 +494,7 @@ namespace XmlConfigControls
             XmlElement xRefNode = null;
             if (refIndex != -1)
             {
-                xRefNode = (XmlElement)((ListViewItemEx)Items[refIndex]).Tag;
+                xRefNode = (XmlElement)Items[refIndex].Tag;
             }
             XmlElement xNewKey = AddNewKey(xParentSection, xRefNode, newName, newValue, desc);
             return AddItem(refIndex, xNewKey);
@@ -815,7 +815,7 @@ namespace XmlConfigControls
         public bool SetItemRegEntryState(int index, bool fValue)
         {
             ListViewItemEx lvi = (ListViewItemEx)Items[index];
-            bool fRes = SetNodeRegEntry((XmlElement)lvi.Tag, (fValue ? XmlConfigurationDocument.XmlConfigNodeRegFlags.REGENTRYUSER : 0));
+            bool fRes = SetNodeRegEntry((XmlElement)lvi.Tag, (fValue ? XmlConfigNodeRegFlags.REGENTRYUSER : XmlConfigNodeRegFlags.NONE));
 
             UpdateColorAndFont(lvi);
             return fRes;
@@ -961,7 +961,7 @@ namespace XmlConfigControls
         public void DeleteItem(int index)
         {
             // Get the Key Node from the ListViewItemEx
-            XmlElement xKeyNode = (XmlElement)((ListViewItemEx) Items[index]).Tag;
+            XmlElement xKeyNode = (XmlElement)Items[index].Tag;
             
             // Remove the key from the document
             RemoveNode(xParentSection, xKeyNode);
@@ -1117,7 +1117,7 @@ namespace XmlConfigControls
             }
             else
             {
-                xRefChild = (XmlElement)((ListViewItemEx)Items[refIndex]).Tag;
+                xRefChild = (XmlElement)Items[refIndex].Tag;
             }
             try
             {

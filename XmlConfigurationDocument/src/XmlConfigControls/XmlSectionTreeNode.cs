@@ -292,14 +292,14 @@ namespace XmlConfigControls
 	}
 
         public bool SetReadOnly() {
-            bool changeResult  = XmlConfigNode.SetNodeReadOnly(((XmlSectionTreeNode)this).XSectionNode);
-            ((XmlSectionTreeNode)this).UpdateColorAndFont(false);
+            bool changeResult  = XmlConfigNode.SetNodeReadOnly(XSectionNode);
+            UpdateColorAndFont(false);
             return changeResult;
         }
 
         public bool SetReadWrite() {
-            bool changeResult = XmlConfigNode.SetNodeReadWrite(((XmlSectionTreeNode)this).XSectionNode);
-            ((XmlSectionTreeNode)this).UpdateColorAndFont(false);
+            bool changeResult = XmlConfigNode.SetNodeReadWrite(XSectionNode);
+            UpdateColorAndFont(false);
             return changeResult;
         }
 
@@ -383,7 +383,7 @@ namespace XmlConfigControls
                 }
                 // When the section is pasted as a sibling, the lock check uses the grandparent
                 // element.
-                if (XmlConfigNode.IsNodeLocked_SubSections((XmlElement)xParent) && !fAdmin()) {
+                if (XmlConfigNode.IsNodeLocked_SubSections(xParent) && !fAdmin()) {
                     return false;
                 }
             } else {

@@ -1281,7 +1281,7 @@ namespace XmlConfigurationDocument
 			// With a terminator, the loop must have stopped on it. If the last character read was
 			// anything else, no terminator was found. Example: "Name" with terminator '=' ends on
 			// '"' and returns null.
-			if ((instring || (c != term && hasTerminator != false)))
+			if ((instring || (c != term && hasTerminator)))
 				return null;
 
 			// i is either the position of the terminator or end of line

@@ -241,8 +241,7 @@ namespace XmlConfigurationDocument
         public static bool IsNodeEnabled(XmlElement xElem)
         {
 			XmlConfigNodeFlags xFlags = GetNodeFlags(xElem);
-			bool bResult = ((xFlags & XmlConfigNodeFlags.DISABLED) == 0);
-            return bResult;
+			return ((xFlags & XmlConfigNodeFlags.DISABLED) == 0);
         }
         //------------------------------------------------------------
         public static bool EnableNode(XmlElement xNode)
@@ -275,7 +274,7 @@ namespace XmlConfigurationDocument
         {
             // True if either registry bit is set, which covers top, HKey and user, where user is
             // both bits set.
-            return ((int)GetNodeFlags(xNode) & (int)(XmlConfigNodeFlags.REGENTRYTOP | XmlConfigNodeFlags.REGENTRYHKEY)) > 0;
+            return (GetNodeFlags(xNode) & (XmlConfigNodeFlags.REGENTRYTOP | XmlConfigNodeFlags.REGENTRYHKEY)) != 0;
         }
         //------------------------------------------------------------
         public static bool IsNodeRegEntryTop(XmlElement xNode)
@@ -326,8 +325,7 @@ namespace XmlConfigurationDocument
         public static bool IsNodeEncrypted(XmlElement xElem)
         {
 			XmlConfigNodeFlags xFlags = GetNodeFlags(xElem);
-			bool bResult = ((xFlags & XmlConfigNodeFlags.ENCRYPTED) != 0);
-            return bResult;
+			return ((xFlags & XmlConfigNodeFlags.ENCRYPTED) != 0);
         }
         //------------------------------------------------------------
         public static bool EncryptNode(XmlElement xElem)
@@ -367,8 +365,7 @@ namespace XmlConfigurationDocument
         public static bool IsNodeReadOnly(XmlElement xElem)
         {
 			XmlConfigNodeFlags xFlags = GetNodeFlags(xElem);
-			bool bResult = ((xFlags & XmlConfigNodeFlags.READONLY) != 0);
-            return bResult;
+			return ((xFlags & XmlConfigNodeFlags.READONLY) != 0);
         }
         //------------------------------------------------------------
         public static bool SetNodeReadOnly(XmlElement xElem)
@@ -396,22 +393,19 @@ namespace XmlConfigurationDocument
         public static bool IsNodeLocked_Name(XmlElement xElem)
         {
 			XmlConfigNodeFlags xFlags = GetNodeFlags(xElem);
-			bool bResult = ((xFlags & XmlConfigNodeFlags.LOCKED_NAME) != 0);
-            return bResult;
+			return ((xFlags & XmlConfigNodeFlags.LOCKED_NAME) != 0);
         }
         //------------------------------------------------------------
         public static bool IsNodeLocked_Keys(XmlElement xElem)
         {
 			XmlConfigNodeFlags xFlags = GetNodeFlags(xElem);
-			bool bResult = ((xFlags & XmlConfigNodeFlags.LOCKED_KEYS) != 0);
-            return bResult;
+			return ((xFlags & XmlConfigNodeFlags.LOCKED_KEYS) != 0);
         }
         //------------------------------------------------------------
         public static bool IsNodeLocked_SubSections(XmlElement xElem)
         {
 			XmlConfigNodeFlags xFlags = GetNodeFlags(xElem);
-			bool bResult = ((xFlags & XmlConfigNodeFlags.LOCKED_SUBSECTIONS) != 0);
-            return bResult;
+			return ((xFlags & XmlConfigNodeFlags.LOCKED_SUBSECTIONS) != 0);
         }
         //------------------------------------------------------------
         public static bool IsNodeLockedByParent(XmlElement xElem)
@@ -774,7 +768,7 @@ namespace XmlConfigurationDocument
                 min = StringToLong(vMin);
                 max = StringToLong(vMax);
             }
-            catch (Exception ex)
+            catch (Exception)
             {
                 errMsg = "Min or Max limits are not valid numbers: " + vMin + "," + vMax;
                 return false;
@@ -788,13 +782,13 @@ namespace XmlConfigurationDocument
                 // If a limit is present and newValue isn't numeric, the parse throws and the value
                 // is rejected. If neither limit is set, any text passes this step.
                 if (vMin != "")
-                    bMin = ((StringToLong(newValue) >= min) ? true : false);
+                    bMin = StringToLong(newValue) >= min;
                 if (vMax != "")
-                    bMax = ((StringToLong(newValue) <= max) ? true : false);
+                    bMax = StringToLong(newValue) <= max;
                 if (bMin && bMax)
                     bValidate = true;
             }
-            catch (Exception ex)
+            catch (Exception)
             {
                 // error in coversion are included here: so newValue = "asdf" has automatically bValidate = false
             }
